@@ -1,0 +1,221 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Newtonsoft.Json;
+using BrilaLix.Common;
+
+namespace BrilaLix.BrilaLixUI
+{
+    public partial class EditComboScriptControl : UserControl
+    {
+        private string mComboName = string.Empty;
+        private string mComboKey = string.Empty;
+        private Key mKeyValue;
+
+        /// <summary>
+        /// Builds the editor for one combo, identified by name and key. IME is turned off on the
+        /// key box so each keystroke arrives as a Key rather than as composed text.
+        /// </summary>
+        public EditComboScriptControl(string macroName, string macroKey)
+        {
+            InitializeComponent();
+            InputMethod.SetIsInputMethodEnabled(mKeyTextBox, false);
+            PopulateScript(macroName, macroKey);
+            mComboName = macroName;
+            mComboKey = macroKey;
+        }
+
+        /// <summary>
+        /// A combo matches when its UI key string equals macroKey, or when both its localized key
+        /// string and its UI description equal the given key and name. Every matching combo is
+        /// written to the fields in turn, so if several match, the last one's values are the ones
+        /// shown.
+        /// </summary>
+        private void PopulateScript(string macroName, string macroKey)
+        {
+            var macroNameFromUI = macroName;
+            var macroKeyFromUI = macroKey;
+            mComboPropertyName.Text = mComboName;
+            string com = KMManager.GetInputmapperUserFilePath(
+                BrilaLixUIUtils.LastActivatedWindow.mTopBar.mAppTabButtons.SelectedTab.PackageName);
+            foreach (IMAction ac in IMConfig.Instance.Primitives)
+            {
+                if (ac.Type.Equals(KeyActionType.Combo))
+                {
+                    var mCombo = ac as Combo;
+                    if (IMAPKeys.GetStringForUI(mCombo.Key).Equals(macroKey)
+                    ||
+                    (IMAPKeys.GetStringForUI(LocaleStrings.GetLocalizedString(Constants.ImapLocaleStringsConstant + mCombo.Key, false)).Equals(macroKeyFromUI.ToString())
+                    && IMConfig.Instance.GetUIString(mCombo.Description).Equals(macroNameFromUI.ToString())))
+                    {
+                        BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + IMAPKeys.GetStringForUI(mCombo.Key.ToString()));
+                        mScriptText.Text = mCombo.Events.ToString();
+                        mComboPropertyName.Visibility = Visibility.Visible;
+                        mComboPropertyName.Text = mCombo.Description;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Finds combos with the same rule as PopulateScript. It uses mComboKey, which is refreshed
+        /// after each save, so a combo whose key was just changed is still found on the next save.
+        /// </summary>
+        void mSaveBtn_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var macroNameFromUI = mComboName;
+                var macroKeyFromUI = mComboKey;
+                string com = KMManager.GetInputmapperUserFilePath(
+                    BrilaLixUIUtils.LastActivatedWindow.mTopBar.mAppTabButtons.SelectedTab.PackageName);
+                foreach (IMAction ac in IMConfig.Instance.Primitives)
+                {
+                    if (ac.Type.Equals(KeyActionType.Combo))
+                    {
+                        var mCombo = ac as Combo;
+                        if ((IMAPKeys.GetStringForUI(mCombo.Key).Equals(macroKeyFromUI))
+                        ||
+                        (IMAPKeys.GetStringForUI(LocaleStrings.GetLocalizedString(Constants.ImapLocaleStringsConstant + mCombo.Key, false)).Equals(macroKeyFromUI.ToString())
+                        && IMConfig.Instance.GetUIString(mCombo.Description).Equals(macroNameFromUI.ToString())))
+                        {
+                            // The script is parsed before any field is touched. Malformed JSON
+                            // therefore throws into the catch and leaves this combo unchanged.
+                            object json = JsonConvert.DeserializeObject(mScriptText.Text.ToString());
+                            mCombo.Type = KeyActionType.Combo;
+                            mCombo.Events = null;
+                            mCombo.Events = json;
+                            mCombo.Description = mComboPropertyName.Text.ToString();
+                            KeymapCanvasWindow.sIsDirty = true;
+                            // Key.None means no key was pressed since the last save, or Backspace
+                            // cleared it, so the box text is stored as the key. This is also how a
+                            // mouse-button name shown in the box is saved. A pressed key is stored
+                            // in file form instead.
+                            if (mKeyValue == Key.None)
+                            {
+                                if (mKeyTextBox.Text != null)
+                                {
+                                    mCombo.Key = mKeyTextBox.Text.ToString();
+                                }
+                                else
+                                {
+                                    mCombo.Key = string.Empty;
+                                }
+                            }
+                            else
+                            {
+                                mCombo.Key = IMAPKeys.GetStringForFile(mKeyValue);
+                            }
+
+                            if (KMManager.CanvasWindow.SidebarWindow != null)
+                            {
+                                KMManager.CanvasWindow.SidebarWindow.mComboControl.AddGridComponents();
+                            }
+
+                            // Reset so a later save without a new keypress keeps the box text.
+                            // mComboKey takes the new key so later saves still match this combo.
+                            mKeyValue = Key.None;
+                            mComboKey= mCombo.Key;
+                            // Runs once for each matching combo.
+                            KMManager.SaveIMActions(false, false);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Any exception, including a JSON parse failure, shows an invalid-format message
+                // and is logged. It is not rethrown.
+                CustomMessageWindow cs = new CustomMessageWindow();
+                cs.AddButton(ButtonColors.Blue, "STRING_OK", null);
+                cs.TitleTextBlock.Text = LocaleStrings.GetLocalizedString("STRING_INVALID_FORMAT_HEADER", false);
+                cs.BodyTextBlock.Text = LocaleStrings.GetLocalizedString("STRING_SAVE_KEY_SEQUENCE_ERROR", false);
+                cs.Owner = KMManager.CanvasWindow;
+                cs.ShowDialog();
+                Logger.Error("Error in saving combo script: " + ex.ToString());
+            }
+        }
+
+        private void CustomPictureBox_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            BrilaLixUIUtils.CloseContainerWindow(this);
+        }
+
+        /// <summary>
+        /// With Alt held, WPF reports Key.System and puts the real key in SystemKey. Only keys
+        /// listed in IMAPKeys.mDictKeys are accepted, and Backspace clears the choice. Every key is
+        /// marked handled so typed text never reaches the box.
+        /// </summary>
+        private void mKeyTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.System && IMAPKeys.mDictKeys.ContainsKey(e.SystemKey))
+            {
+                mKeyValue = e.SystemKey;
+
+                BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + IMAPKeys.GetStringForUI(e.SystemKey));
+            }
+            else if (IMAPKeys.mDictKeys.ContainsKey(e.Key))
+            {
+                mKeyValue = e.Key;
+                BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + IMAPKeys.GetStringForUI(e.Key));
+            }
+            else if (e.Key == Key.Back)
+            {
+                mKeyValue = Key.None;
+                BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + string.Empty);
+            }
+
+            e.Handled = true;
+        }
+
+        private void mKeyTextBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            CheckForDuplicateKey();
+        }
+
+        private void CheckForDuplicateKey()
+        {
+        }
+
+        /// <summary>
+        /// The middle, right and X buttons can be trigger keys. The button name goes into Tag and
+        /// is shown through the locale binding. The checks run in order, so when several buttons
+        /// are down only the first one listed is taken.
+        /// </summary>
+        private void mKeyTextBox_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.MiddleButton == MouseButtonState.Pressed)
+            {
+                e.Handled = true;
+                mKeyTextBox.Tag = "MouseMButton";
+                BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseMButton");
+            }
+            else if (e.RightButton == MouseButtonState.Pressed)
+            {
+                e.Handled = true;
+                mKeyTextBox.Tag = "MouseRButton";
+                BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseRButton");
+            }
+            else if (e.XButton1 == MouseButtonState.Pressed)
+            {
+                e.Handled = true;
+                mKeyTextBox.Tag = "MouseXButton1";
+                BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseXButton1");
+            }
+            else if (e.XButton2 == MouseButtonState.Pressed)
+            {
+                e.Handled = true;
+                mKeyTextBox.Tag = "MouseXButton2";
+                BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseXButton2");
+            }
+
+            // A left click on a box that already has focus is swallowed, so the caret does not
+            // move. The first left click still gives the box focus.
+            if (e.LeftButton == MouseButtonState.Pressed && mKeyTextBox.IsKeyboardFocusWithin)
+            {
+                e.Handled = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Windows.Data;
+using System.Windows.Markup;
+
+namespace BrilaLix.renviNo.BrilaLixUI
+{
+    public class XamlSizeConverter : MarkupExtension, IValueConverter
+    {
+        public Object Convert(
+               Object value, Type targetType, Object parameter,
+               System.Globalization.CultureInfo culture)
+        {
+            return ((double)System.Convert.ToDouble(value, culture) * (double)System.Convert.ToDouble(parameter, culture));
+        }
+
+        public Object ConvertBack(Object value, Type targetType, Object parameter,
+           System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override Object ProvideValue(IServiceProvider serviceProvider)
+        {
+            return this;
+        }
+    }
+}
