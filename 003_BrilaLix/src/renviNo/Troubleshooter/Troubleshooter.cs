@@ -854,6 +854,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                             {
                                 SendMiscTSStatsASync(SOLVED, issueTag);
                                 RemoveExecutedIssueFromRegistry(issueTag);
+                                break;
                             }
                             else
                                 continue;
@@ -868,6 +869,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                             {
                                 SendMiscTSStatsASync(SOLVED, issueTag);
                                 RemoveExecutedIssueFromRegistry(issueTag);
+                                break;
                             }
                             else
                                 continue;
@@ -881,6 +883,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                             {
                                 SendMiscTSStatsASync(SOLVED, issueTag);
                                 RemoveExecutedIssueFromRegistry(issueTag);
+                                break;
                             }
                             else
                                 continue;
@@ -895,6 +898,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                             {
                                 SendMiscTSStatsASync(SOLVED, issueTag);
                                 RemoveExecutedIssueFromRegistry(issueTag);
+                                break;
                             }
                             else
                                 continue;
