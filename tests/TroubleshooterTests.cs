@@ -43,7 +43,9 @@ namespace BrilaLix.Tests
             ((JArray)json["Versions"]["Version"]).Add(JObject.Parse(File.ReadAllText(Path.Combine(TestProcess.BinDir, "Data", "Troubleshooter.json"))));
             File.WriteAllText(Path.Combine(tsDir, "Troubleshooter.json"), json.ToString());
 
-            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(TestProcess.BinDir, "BrilaLix.exe"));
+            string clientDir = TestProcess.NewFolder("HD-Common.dll");
+            File.Copy(Path.Combine(TestProcess.BinDir, "BrilaLixStandIn.exe"), Path.Combine(clientDir, "BrilaLix.exe"));
+            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(clientDir, "BrilaLix.exe"));
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             mClient = Process.Start(info);

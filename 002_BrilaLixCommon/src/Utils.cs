@@ -11,6 +11,25 @@ namespace BrilaLix.Common
         private const int DefaultAdbPort = 5555;
         private static FileStream sRunningLock;
 
+        /// <summary>
+        /// The name the user gave the instance, else its vm name.
+        /// </summary>
+        public static string GetDisplayName(string vmName)
+        {
+            string displayName = RegistryManager.Instance.Guest[vmName].DisplayName;
+            return string.IsNullOrEmpty(displayName) ? vmName : displayName;
+        }
+
+        /// <summary>
+        /// Clears read-only and other attributes of every file and folder below the folder.
+        /// </summary>
+        public static void SetAttributesNormal(DirectoryInfo dir)
+        {
+            foreach (FileSystemInfo info in dir.GetFileSystemInfos("*", SearchOption.AllDirectories))
+                info.Attributes = info is DirectoryInfo ? FileAttributes.Directory : FileAttributes.Normal;
+            dir.Attributes = FileAttributes.Directory;
+        }
+
         public static string GetUserGUID()
         {
             return RegistryManager.Instance.UserGuid;

@@ -6,7 +6,6 @@ using System.Windows.Automation;
 using BrilaLix.Common;
 using Xilium.CefGlue.WPF;
 using System.Windows.Threading;
-using JSON;
 
 namespace BrilaLix.BrilaLixUI
 {

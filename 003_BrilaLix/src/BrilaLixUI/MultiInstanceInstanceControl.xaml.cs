@@ -435,7 +435,7 @@ namespace BrilaLix.BrilaLixUI
 
         private void Grid_MouseEnter(object sender, MouseEventArgs e)
         {
-            (sender as Grid).BindColor(Grid.BackgroundProperty, "ContextMenuItemBackgroundHoverColor}");
+            (sender as Grid).BindColor(Grid.BackgroundProperty, "ContextMenuItemBackgroundHoverColor");
         }
 
         private void Grid_MouseLeave(object sender, MouseEventArgs e)

@@ -9,7 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 
 
-namespace BrilaLix.BrilaLixUI
+namespace BrilaLix.Common
 {
     public partial class CustomComboBox : ComboBox
     {
