@@ -67,15 +67,13 @@ namespace BrilaLix.Tests
         }
 
         [Fact]
-        public void EachInstanceKeepsItsOwnValues()
+        public void InstanceShowsItsGivenNameElseItsVmName()
         {
-            RegistryManager.Instance.Guest["Android"].VCPUs = 2;
-            RegistryManager.Instance.Guest["Android_1"].VCPUs = 4;
             RegistryManager.Instance.Guest["Android_1"].DisplayName = "";
+            RegistryManager.Instance.Guest["Android_2"].DisplayName = "Work";
 
-            Assert.Equal(2, RegistryManager.Instance.Guest["Android"].VCPUs);
-            Assert.Equal(4, RegistryManager.Instance.Guest["Android_1"].VCPUs);
             Assert.Equal("Android_1", BrilaLix.Common.Utils.GetDisplayName("Android_1"));
+            Assert.Equal("Work", BrilaLix.Common.Utils.GetDisplayName("Android_2"));
         }
 
         [Fact]

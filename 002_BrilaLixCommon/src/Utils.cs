@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace BrilaLix.Common
@@ -9,6 +10,7 @@ namespace BrilaLix.Common
     public static class Utils
     {
         private const int DefaultAdbPort = 5555;
+        private static readonly Regex sDpiRegex = new Regex(@"(^|\s)DPI=(\d+)");
         private static FileStream sRunningLock;
 
         /// <summary>
@@ -28,6 +30,24 @@ namespace BrilaLix.Common
             foreach (FileSystemInfo info in dir.GetFileSystemInfos("*", SearchOption.AllDirectories))
                 info.Attributes = info is DirectoryInfo ? FileAttributes.Directory : FileAttributes.Normal;
             dir.Attributes = FileAttributes.Directory;
+        }
+
+        /// <summary>
+        /// The value of "DPI=" in an instance's boot parameters; null when they name none.
+        /// </summary>
+        public static string GetDpiFromBootParameters(string bootParameters)
+        {
+            Match match = sDpiRegex.Match(bootParameters ?? string.Empty);
+            return match.Success ? match.Groups[2].Value : null;
+        }
+
+        /// <summary>
+        /// The boot parameters with "DPI=" set to the dpi, added when they named none.
+        /// </summary>
+        public static string SetDpiInBootParameters(string bootParameters, string dpi)
+        {
+            bootParameters = bootParameters ?? string.Empty;
+            return sDpiRegex.IsMatch(bootParameters) ? sDpiRegex.Replace(bootParameters, "${1}DPI=" + dpi) : (bootParameters + " DPI=" + dpi).Trim();
         }
 
         public static string GetUserGUID()

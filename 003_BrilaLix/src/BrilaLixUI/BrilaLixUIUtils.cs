@@ -105,6 +105,11 @@ namespace BrilaLix.BrilaLixUI
                 ((Window)parent).Close();
         }
 
+        public static string GetDpiFromBootParameters(string bootParameters)
+        {
+            return BrilaLix.Common.Utils.GetDpiFromBootParameters(bootParameters);
+        }
+
         public static bool IsAlphabet(char c)
         {
             return (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z');

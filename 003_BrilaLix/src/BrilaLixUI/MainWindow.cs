@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using BrilaLix.Common;
+using BrilaLix.renviNo.BrilaLixUI.Controls;
 
 namespace BrilaLix.BrilaLixUI
 {
@@ -75,6 +77,11 @@ namespace BrilaLix.BrilaLixUI
 
         internal TranslucentControlsHandler TranslucentControlHandler { get; private set; }
 
+        /// <summary>
+        /// Identifies the ads this window shows, in the stats about them.
+        /// </summary>
+        public string ImpressionId { get; } = Guid.NewGuid().ToString();
+
         public InstanceRegistry EngineInstanceRegistry
         {
             get { return RegistryManager.Instance.Guest[mVmName]; }
@@ -119,6 +126,12 @@ namespace BrilaLix.BrilaLixUI
         internal void HideDimOverlay()
         {
             mDimOverlay.Hide();
+        }
+
+        internal void CloseBlockerAd()
+        {
+            foreach (BlockerAdUserControl ad in mContentGrid.Children.OfType<BlockerAdUserControl>().ToList())
+                mContentGrid.Children.Remove(ad);
         }
 
         internal void CloseFrontend()

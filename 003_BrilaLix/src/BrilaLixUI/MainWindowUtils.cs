@@ -31,6 +31,11 @@ namespace BrilaLix.BrilaLixUI
             return RegistryManager.Instance.Host + "/video_tutorial?app_pkg=" + Uri.EscapeDataString(packageName);
         }
 
+        internal void SetDPIFromBootParameters(string bootParameters, string dpi)
+        {
+            ParentWindow.EngineInstanceRegistry.BootParameters = BrilaLix.Common.Utils.SetDpiInBootParameters(bootParameters, dpi);
+        }
+
         /// <summary>
         /// Tells the frontend which key-map scheme ("moba", "normal") the package plays with.
         /// </summary>

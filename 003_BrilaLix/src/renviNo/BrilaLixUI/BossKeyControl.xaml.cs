@@ -1,5 +1,5 @@
-using BrilaLix.renviNo.BrilaLixUtils;
-using BrilaLix.renviNo.ClientCommon;
+using BrilaLix.BrilaLixUI;
+using BrilaLix.Common;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -15,7 +15,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
 		public BossKeyControl()
 		{
 			this.InitializeComponent();
-			string key = ClientRegistryManager.Instance.BossKey;
+			string key = RegistryManager.Instance.BossKey;
 			// The stored value may be the literal text "null"; it is treated like no key, so the
 			// box starts empty.
 			if (!string.IsNullOrEmpty(key) && key != "null")
@@ -53,7 +53,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
 			// IsAlphabet is allowed, so "ab" or "1" is rejected.
 			if (string.IsNullOrEmpty(BossKeyText.Text) || (BossKeyText.Text.Length == 1 && BrilaLixUIUtils.IsAlphabet(BossKeyText.Text[0])))
 			{
-				ClientRegistryManager.Instance.BossKey = BossKeyText.Text;
+				RegistryManager.Instance.BossKey = BossKeyText.Text;
 				GlobalKeyBoardMouseHooks.SetKey(BossKeyText.Text);
 				// Closing comes last, after the key is stored and set; on rejection the dialog
 				// stays open for correction.

@@ -1,4 +1,5 @@
-using BrilaLix.renviNo.ClientCommon;
+using BrilaLix.Common;
+using BrilaLix.BrilaLixUI;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -1,5 +1,5 @@
-using BrilaLix.renviNo.BrilaLixUtils;
-using BrilaLix.renviNo.ClientCommon;
+using BrilaLix.BrilaLixUI;
+using BrilaLix.Common;
 using Xilium.CefGlue.WPF;
 
 namespace BrilaLix.renviNo.BrilaLixUI

@@ -4,7 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Text.RegularExpressions;
-using BrilaLix.renviNo.ClientCommon;
+using BrilaLix.Common;
+using BrilaLix.BrilaLixUI;
 
 namespace BrilaLix.renviNo.BrilaLixUI
 {
@@ -26,7 +27,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
             // visual tree. Its selection is shown by DefaultResRadioBtn instead.
             defaultResolution = new CustomRadioButton();
             Init();
-            this.DataContext = ClientCommon.LocaleStrings.DictLocalizedString;
+            this.DataContext = LocaleStrings.DictLocalizedString;
         }
 
         private void Init()
@@ -41,7 +42,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
             Dpi160.RadioText.Text = "160";
             Dpi240.RadioText.Text = "240";
             
-            CustomResolution.RadioText.Text = ClientCommon.LocaleStrings.GetLocalizedString("CUSTOMIZE_TEXT", false);
+            CustomResolution.RadioText.Text = LocaleStrings.GetLocalizedString("CUSTOMIZE_TEXT", false);
 
             int GuestWidth = ParentWindow.EngineInstanceRegistry.GuestWidth;
             int GuestHeight = ParentWindow.EngineInstanceRegistry.GuestHeight;

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using BrilaLix.renviNo.ClientCommon;
+using BrilaLix.Common;
+using BrilaLix.BrilaLixUI;
 
 namespace BrilaLix.renviNo.BrilaLixUI.Controls
 {

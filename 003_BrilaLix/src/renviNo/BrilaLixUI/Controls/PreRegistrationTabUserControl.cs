@@ -1,5 +1,5 @@
 using BrilaLix.renviNo.BrilaLixUI;
-using BrilaLix.renviNo.ClientCommon;
+using BrilaLix.Common;
 using System.Resources;
 using System.Windows;
 using System.Windows.Interop;
