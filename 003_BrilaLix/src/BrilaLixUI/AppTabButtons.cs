@@ -84,7 +84,7 @@ namespace BrilaLix.BrilaLixUI
             ParentWindow.mFrontendGrid.Visibility = isApp ? Visibility.Visible : Visibility.Hidden;
             if (!isApp)
             {
-                ParentWindow.TranslucentControlHandler.SetTranslucentControls(false);
+                ParentWindow.TranslucentControlHandler.CloseTranslucentControls();
                 return;
             }
             ParentWindow.mFrontendHandler.SendFrontendRequestAsync("runApp", new Dictionary<string, string> { { "package", tab.PackageName } });

@@ -135,7 +135,8 @@ namespace BrilaLix.BrilaLixUI
     }
 
     /// <summary>
-    /// The update download's progress, following the top bar's percentage.
+    /// The update download's progress, following the top bar's percentage; it closes when the
+    /// download ends.
     /// </summary>
     internal class UpdateDownloadProgress : CustomWindow
     {
@@ -145,14 +146,19 @@ namespace BrilaLix.BrilaLixUI
             Width = 320;
             Height = 90;
             ProgressBar bar = new ProgressBar { Height = 16, Margin = new Thickness(16) };
-            Action<int> onPercent = percent => Dispatcher.BeginInvoke(new Action(() =>
+            Action<int> onPercent = percent => Dispatcher.BeginInvoke(new Action(() => bar.Value = percent));
+            Action onState = () => Dispatcher.BeginInvoke(new Action(() =>
             {
-                bar.Value = percent;
-                if (percent >= 100)
+                if (BrilaLixUpdater.SUpdateState != BrilaLixUpdater.UpdateState.DOWNLOADING)
                     Close();
             }));
             window.mTopBar.ChangePercent += onPercent;
-            Closed += delegate { window.mTopBar.ChangePercent -= onPercent; };
+            BrilaLixUpdater.StateChanged += onState;
+            Closed += delegate
+            {
+                window.mTopBar.ChangePercent -= onPercent;
+                BrilaLixUpdater.StateChanged -= onState;
+            };
             Content = bar;
         }
     }

@@ -42,8 +42,15 @@ namespace BrilaLix.BrilaLixUI
                 Process process = mFrontendProcess;
                 new Thread(() =>
                 {
-                    process.WaitForInputIdle();
-                    mFrontendHandle = process.MainWindowHandle;
+                    try
+                    {
+                        process.WaitForInputIdle();
+                        mFrontendHandle = process.MainWindowHandle;
+                    }
+                    catch (InvalidOperationException e)
+                    {
+                        Logger.Error("The frontend has no window: " + e.Message);
+                    }
                 }) { IsBackground = true }.Start();
             }
             catch (Exception e)

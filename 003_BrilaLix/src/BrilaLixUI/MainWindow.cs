@@ -67,6 +67,11 @@ namespace BrilaLix.BrilaLixUI
                 if (!mFrontendHandler.mIsSufficientRAMAvailable)
                     mFrontendHandler.FrontendHandler_ShowLowRAMMessage();
             };
+            Closed += delegate
+            {
+                TranslucentControlHandler.CloseTranslucentControls();
+                CloseFrontend();
+            };
             BrilaLixUIUtils.LastActivatedWindow = this;
         }
 
@@ -150,9 +155,6 @@ namespace BrilaLix.BrilaLixUI
 
         internal void CloseMainWindow()
         {
-            TranslucentControlHandler.CloseTranslucentControls();
-            CloseFrontend();
-            mDimOverlay.Close();
             Close();
         }
 
