@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using BrilaLix.Common;
-using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -157,20 +156,15 @@ namespace BrilaLix.Tests
         [InlineData("NoSuchIssue", false)]
         public void DetectionsDecideWhetherTheSolutionRuns(string tag, bool applied)
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(mRegistry.BaseKeyPath))
-            {
-                key.SetValue("TsProbe", "plain");
-                key.SetValue("TsProbeJson", "{\"renderer\": \"dx\", \"vcpus\": 2}");
-                key.DeleteValue("TsMissing", false);
-            }
+            RegistryManager.SetValue(mRegistry.BaseKeyPath, "TsProbe", "plain");
+            RegistryManager.SetValue(mRegistry.BaseKeyPath, "TsProbeJson", "{\"renderer\": \"dx\", \"vcpus\": 2}");
             Assert.Equal(applied, Troubleshoot(tag));
         }
 
         [Fact]
         public void RegistryValueThatDiffersIsNoDetection()
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(mRegistry.BaseKeyPath))
-                key.SetValue("TsProbe", "other");
+            RegistryManager.SetValue(mRegistry.BaseKeyPath, "TsProbe", "other");
             Assert.False(Troubleshoot("RegMatch"));
         }
 
@@ -191,8 +185,7 @@ namespace BrilaLix.Tests
         [InlineData("other", "solved")]
         public void IssueTroubleshotBeforeIsReportedSolvedOrNot(string probe, string status)
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(mRegistry.BaseKeyPath))
-                key.SetValue("TsProbe", probe);
+            RegistryManager.SetValue(mRegistry.BaseKeyPath, "TsProbe", probe);
             mRegistry.TroubleshooterExecutedIssues = "RegMatch";
             int from = mFixture.CloudLines.Count;
 

@@ -96,8 +96,15 @@ namespace BrilaLix.Common
             SetValue(BaseKeyPath, name, value);
         }
 
+        /// <summary>
+        /// One key open at a time: Mono's managed registry can hand a reader an old value while
+        /// another thread opens or closes the same key.
+        /// </summary>
+        private static readonly object sLock = new object();
+
         internal static object GetValue(string keyPath, string name, object defaultValue)
         {
+            lock (sLock)
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyPath))
             {
                 return key == null ? defaultValue : key.GetValue(name, defaultValue);
@@ -106,6 +113,7 @@ namespace BrilaLix.Common
 
         internal static void SetValue(string keyPath, string name, object value)
         {
+            lock (sLock)
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyPath))
             {
                 key.SetValue(name, value ?? string.Empty);
