@@ -16,11 +16,6 @@ namespace BrilaLix.BrilaLixUI
             return (Thickness)panel.GetValue(MarginProperty);
         }
 
-        public static void SetMargin(DependencyObject panel, Thickness value)
-        {
-            panel.SetValue(MarginProperty, value);
-        }
-
         public static void CreateThicknesForChildren(object sender, DependencyPropertyChangedEventArgs e)
         {
             Panel panel = sender as Panel;
