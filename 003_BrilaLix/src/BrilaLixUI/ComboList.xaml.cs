@@ -17,6 +17,8 @@ namespace BrilaLix.BrilaLixUI
 		public ComboList()
 		{
 			this.InitializeComponent();
+			BrilaLixUIBinding.Bind(this.mEditText, "STRING_EDIT", string.Empty);
+			BrilaLixUIBinding.Bind(this.mDeleteText, "STRING_DELETE", string.Empty);
 			this.mDeleteComboClickedHandler = new EventHandler(this.DeleteCombo);
 		}
 

@@ -14,6 +14,9 @@ namespace BrilaLix.BrilaLixUI
 		public ComboSequenceControl()
 		{
 			this.InitializeComponent();
+			BrilaLixUIBinding.Bind(this.mRecordingBtn, "STRING_RECORD", string.Empty);
+			BrilaLixUIBinding.Bind(this.mStopRecordingBtn, "STRING_STOP_RECORDING", string.Empty);
+			BrilaLixUIBinding.Bind(this.mCancelBtn, "STRING_CANCEL", string.Empty);
 			// The StackPanel has no name in XAML, so it is taken from the scroll viewer. This must
 			// run before AddGridComponents.
 			this.mComboListStackPanel = (this.mComboListScrollbar.Content as StackPanel);

@@ -20,6 +20,8 @@ namespace BrilaLix.BrilaLixUI
         public EditComboScriptControl(string macroName, string macroKey)
         {
             InitializeComponent();
+            BrilaLixUIBinding.Bind(mHeaderText, "STRING_EDIT_COMBO", string.Empty);
+            BrilaLixUIBinding.Bind(mSaveBtn, "STRING_SAVE", string.Empty);
             InputMethod.SetIsInputMethodEnabled(mKeyTextBox, false);
             PopulateScript(macroName, macroKey);
             mComboName = macroName;

@@ -30,6 +30,10 @@ namespace BrilaLix.BrilaLixUI
         {
             Instance = this;
             InitializeComponent();
+            BrilaLixUIBinding.Bind(UseMOBAGrid, "STRING_USE_MOBA_CONTROLS", string.Empty);
+            BrilaLixUIBinding.Bind(UseWASDGrid, "STRING_USE_WASD_CONTROLS", string.Empty);
+            BrilaLixUIBinding.Bind(mButton, "STRING_START_PLAYING", string.Empty);
+            BrilaLixUIBinding.Bind(mDontShowPopUp, "STRING_DONT_SHOW_AGAIN", string.Empty);
             mPackageName = packageName;
             ParentWindow = window;
 

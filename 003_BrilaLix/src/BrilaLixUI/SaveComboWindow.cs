@@ -19,6 +19,10 @@ namespace BrilaLix.BrilaLixUI
         public SaveComboWindow()
         {
             InitializeComponent();
+            BrilaLixUIBinding.Bind(mHeaderText, "STRING_SAVE_COMBO", string.Empty);
+            BrilaLixUIBinding.Bind(mBodyText, "STRING_SAVE_COMBO_BODY", string.Empty);
+            BrilaLixUIBinding.Bind(mCancelBtn, "STRING_CANCEL", string.Empty);
+            BrilaLixUIBinding.Bind(mSaveBtn, "STRING_SAVE", string.Empty);
             // Disabled so an IME cannot compose text into the key box; its text only ever comes
             // from the bindings below.
             InputMethod.SetIsInputMethodEnabled(mKeyTextBox, false);
