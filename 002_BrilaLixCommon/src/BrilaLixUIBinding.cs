@@ -11,14 +11,14 @@ namespace BrilaLix.Common
     {
         /// <summary>
         /// Shows the locale text of the key: as the text of a text block or box, the content of a
-        /// content control, else as the tooltip. defaultValue stands in for a key the locale lacks;
-        /// without one, a key name behind Constants.ImapLocaleStringsConstant shows as that name.
+        /// content control, else as the tooltip. A key name behind Constants.ImapLocaleStringsConstant
+        /// that the locale lacks shows as that name; for another key, defaultValue stands in.
         /// </summary>
         public static void Bind(this DependencyObject element, string key, string defaultValue = null)
         {
             string text;
             if (!LocaleStrings.DictLocalizedString.TryGetValue(key, out text))
-                text = defaultValue ?? (key.StartsWith(Constants.ImapLocaleStringsConstant) ? key.Substring(Constants.ImapLocaleStringsConstant.Length) : key);
+                text = key.StartsWith(Constants.ImapLocaleStringsConstant) ? key.Substring(Constants.ImapLocaleStringsConstant.Length) : defaultValue ?? key;
             if (element is TextBlock)
                 ((TextBlock)element).Text = text;
             else if (element is TextBox)

@@ -120,6 +120,7 @@ namespace BrilaLix.BrilaLixUI
 			KMManager.CanvasWindow.SidebarWindow.mCloseSideBarWindow.IsEnabled = false;
 			KMManager.CanvasWindow.SidebarWindow.mCloseSideBarWindow.Cursor = Cursors.No;
 			KMManager.sIsComboRecordingOn = true;
+			KMManager.mComboEvents = string.Empty;
 			this.mStopRecordingBtn.Visibility = Visibility.Visible;
 			this.mRecordingBtn.Visibility = Visibility.Hidden;
 			// Recording starts only once the UI is locked. Focus then moves so the first keys

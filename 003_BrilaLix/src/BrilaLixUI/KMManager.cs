@@ -54,14 +54,14 @@ namespace BrilaLix.BrilaLixUI
 
         /// <summary>
         /// Writes the key map to the user's file; the frontend may be told to load it again and
-        /// the canvas closed.
+        /// the canvas closed. Unless the frontend is told now, closing the canvas tells it.
         /// </summary>
         internal static void SaveIMActions(bool reloadFrontend, bool closeCanvas)
         {
             string path = GetInputmapperUserFilePath(sPackageName);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, JsonConvert.SerializeObject(IMConfig.Instance, sSettings));
-            KeymapCanvasWindow.sIsDirty = false;
+            KeymapCanvasWindow.sIsDirty = !reloadFrontend;
             if (reloadFrontend)
                 sWindow.mFrontendHandler.SendFrontendRequestAsync("reloadKeyMapping", null);
             if (closeCanvas && CanvasWindow != null)
