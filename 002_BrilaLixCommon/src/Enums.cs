@@ -9,8 +9,8 @@ namespace BrilaLix.Common
 
     public enum ApplicationState
     {
-        Stopped,
         Starting,
+        Stopped,
         Booting,
         Running,
         Closing,

@@ -18,6 +18,8 @@ namespace BrilaLix.BrilaLixUI
 
         private static readonly Dictionary<string, EventHandler> sBootEventHandlers = new Dictionary<string, EventHandler>();
 
+        private static readonly List<string> sRestartingVms = new List<string>();
+
         /// <summary>
         /// The MainWindow the user activated last.
         /// </summary>
@@ -39,7 +41,10 @@ namespace BrilaLix.BrilaLixUI
             {
                 window = new MainWindow(vmName);
                 lock (DictWindows)
+                {
                     DictWindows[vmName] = window;
+                    sRestartingVms.Remove(vmName);
+                }
                 EventHandler bootHandler;
                 if (sBootEventHandlers.TryGetValue(vmName, out bootHandler))
                 {
@@ -51,8 +56,7 @@ namespace BrilaLix.BrilaLixUI
                     lock (DictWindows)
                         DictWindows.Remove(vmName);
                     window.Dispatcher.InvokeShutdown();
-                    if (DictWindows.Count == 0 && Application.Current != null)
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));
+                    ShutdownIfNoWindowLeft();
                 };
                 if (hidden)
                     window.WindowState = WindowState.Minimized;
@@ -77,11 +81,26 @@ namespace BrilaLix.BrilaLixUI
         }
 
         /// <summary>
-        /// Closes the instance's window and opens it again.
+        /// Ends the client once its last window has closed for good: no instance is restarting
+        /// or being deleted.
+        /// </summary>
+        internal static void ShutdownIfNoWindowLeft()
+        {
+            lock (DictWindows)
+                if (DictWindows.Count > 0 || sRestartingVms.Count > 0 || MultiInstanceManager.sDeletingVmInstance.Count > 0)
+                    return;
+            if (Application.Current != null)
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));
+        }
+
+        /// <summary>
+        /// Closes the instance's window and opens it again; the client stays up meanwhile.
         /// </summary>
         public static void RestartInstance(string vmName)
         {
             MainWindow window;
+            lock (DictWindows)
+                sRestartingVms.Add(vmName);
             if (DictWindows.TryGetValue(vmName, out window))
             {
                 window.ForceCloseWindow();

@@ -187,8 +187,8 @@ namespace BrilaLix.BrilaLixUI
 					UpdateState(ApplicationState.Deleting);
 					return;
 				}
-                // Running is shown only when a window exists and the state is already Starting. In
-                // every other case, including an open window, the row shows Stopped.
+                // A new row starts as Starting, so an instance whose window is open shows Running;
+                // every other row shows Stopped.
                 if (BrilaLixUIUtils.DictWindows.ContainsKey(mVmName) && mCurrentState == ApplicationState.Starting)
 				{
 					UpdateState(ApplicationState.Running);

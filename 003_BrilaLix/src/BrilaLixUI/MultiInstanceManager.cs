@@ -219,7 +219,7 @@ namespace BrilaLix.BrilaLixUI
                 }
                 else
                 {
-                    this.BGDeleteInstance.RunWorkerAsync(sender.ToString());
+                    RunDeleteWorker(sender.ToString());
                 }
             }
             catch (Exception expn)
@@ -232,14 +232,22 @@ namespace BrilaLix.BrilaLixUI
         {
             if (BrilaLixUIUtils.DictWindows.ContainsKey(sender.ToString()))
             {
-                // The window belongs to its own dispatcher, so closing it and starting the worker
-                // are marshalled there.
+                // The window belongs to its own dispatcher, so closing it is marshalled there.
                 BrilaLixUIUtils.DictWindows[sender.ToString()].Dispatcher.Invoke(() =>
                     {
                         BrilaLixUIUtils.DictWindows[sender.ToString()].CloseMainWindow();
-                        this.BGDeleteInstance.RunWorkerAsync(sender.ToString());
                     });
+                RunDeleteWorker(sender.ToString());
             }
+        }
+
+        /// <summary>
+        /// Starts the delete on the application's dispatcher, which outlives every window, so that
+        /// its completion runs; the client stays up while the name is being deleted.
+        /// </summary>
+        private void RunDeleteWorker(string vmName)
+        {
+            Application.Current.Dispatcher.Invoke(new Action(() => this.BGDeleteInstance.RunWorkerAsync(vmName)));
         }
 
         private void BGDeleteInstance_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -304,6 +312,7 @@ namespace BrilaLix.BrilaLixUI
                 // the delete.
                 sDeletingVmInstance.Remove(vmName);
             }
+            BrilaLixUIUtils.ShutdownIfNoWindowLeft();
         }
 
         internal void CreateNewInstance(bool isFresh, string displayName)
