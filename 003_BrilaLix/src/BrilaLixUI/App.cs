@@ -21,12 +21,11 @@ namespace BrilaLix.BrilaLixUI
                 vmName = args[index + 1];
             Logger.Info("Starting client for {0}", vmName);
 
+            App app = new App();
+            app.ShutdownMode = ShutdownMode.OnExplicitShutdown;
             string bossKey = RegistryManager.Instance.BossKey;
             if (bossKey != "null")
                 GlobalKeyBoardMouseHooks.SetKey(bossKey);
-
-            App app = new App();
-            app.ShutdownMode = ShutdownMode.OnExplicitShutdown;
             BrilaLixUIUtils.RunInstance(vmName, false);
             BrilaLixUpdater.CheckForUpdateAsync();
             app.Run();

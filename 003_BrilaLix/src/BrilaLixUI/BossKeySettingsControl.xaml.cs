@@ -35,9 +35,10 @@ namespace BrilaLix.BrilaLixUI
         }
 
         /// <summary>
-        /// Backspace clears both the stored key and the global hook. A letter with no modifiers is
-        /// upper-cased, then saved to settings and to the hook. Bare Ctrl or Alt presses, and keys
-        /// pressed with a modifier, are ignored without a prompt.
+        /// Backspace clears both the stored key and the global hook. A letter A-Z with no modifiers
+        /// is saved to settings and to the hook, and shown once: the key is handled, so it types
+        /// nothing more. Any other key without modifiers shows the prompt. Bare Ctrl or Alt
+        /// presses, and keys pressed with a modifier, are ignored without a prompt.
         /// </summary>
         private void BossKeyText_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -50,12 +51,13 @@ namespace BrilaLix.BrilaLixUI
                 return;
             }
 
-            if (BrilaLixUIUtils.IsAlphabet(key.ToString()[0]) && e.KeyboardDevice.Modifiers == ModifierKeys.None)
+            if (e.Key >= Key.A && e.Key <= Key.Z && e.KeyboardDevice.Modifiers == ModifierKeys.None)
             {
                 string keyVal = key.ToUpperInvariant();
                 BossKeyText.Text = keyVal;
                 RegistryManager.Instance.BossKey = keyVal;
                 GlobalKeyBoardMouseHooks.SetKey(keyVal);
+                e.Handled = true;
             }
             else if (e.Key != Key.LeftCtrl && e.Key != Key.RightCtrl && e.Key != Key.LeftAlt && 
                     e.Key != Key.RightAlt && e.KeyboardDevice.Modifiers == ModifierKeys.None)
@@ -65,6 +67,7 @@ namespace BrilaLix.BrilaLixUI
                 BossKeyText.Text = RegistryManager.Instance.BossKey;
                 ShowErrorPrompt();
                 BossKeyText.Text = RegistryManager.Instance.BossKey;
+                e.Handled = true;
             }
           }
 

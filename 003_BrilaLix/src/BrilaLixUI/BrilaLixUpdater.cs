@@ -136,7 +136,7 @@ namespace BrilaLix.BrilaLixUI
 
     /// <summary>
     /// The update download's progress, following the top bar's percentage; it closes when the
-    /// download ends.
+    /// download ends, or at once when the download has ended before it opens.
     /// </summary>
     internal class UpdateDownloadProgress : CustomWindow
     {
@@ -154,6 +154,7 @@ namespace BrilaLix.BrilaLixUI
             }));
             window.mTopBar.ChangePercent += onPercent;
             BrilaLixUpdater.StateChanged += onState;
+            Loaded += delegate { onState(); };
             Closed += delegate
             {
                 window.mTopBar.ChangePercent -= onPercent;
