@@ -77,6 +77,15 @@ namespace BrilaLix.Tests
         }
 
         [Fact]
+        public void ClickableControlsShipTheirPicturesAndTexts()
+        {
+            foreach (string name in new[] { "preferences", "keymap", "keymapswitch", "keymapswitch_off", "translucent_controls", "translucent_controls_off", "close", "settings", "xpack_download" })
+                Assert.True(File.Exists(Path.Combine(TestProcess.BinDir, "Assets", name + ".png")), name);
+            foreach (string key in new[] { "STRING_EDIT", "STRING_DELETE", "STRING_RECORD", "STRING_STOP_RECORDING", "STRING_SAVE_COMBO", "STRING_START_PLAYING" })
+                Assert.NotEqual(key, LocaleStrings.GetLocalizedString(key, false));
+        }
+
+        [Fact]
         public void MissingLocaleKeyComesBackAsItself()
         {
             RegistryManager.Instance.UserSelectedLocale = "xx-XX";
