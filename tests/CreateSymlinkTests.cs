@@ -7,11 +7,11 @@ namespace BrilaLix.Tests
         [Theory]
         [InlineData("")]
         [InlineData("-d")]
-        public void RunsToItsEndWhereRegistryLinksAreMissing(string args)
+        public void ReportsFailureWhereRegistryLinksCannotBeMade(string args)
         {
             string output;
             string dir = TestProcess.NewFolder("BrilaLixCreateSymlink.exe", "HD-Common.dll");
-            Assert.Equal(0, TestProcess.Run("mono", "BrilaLixCreateSymlink.exe " + args, dir, out output));
+            Assert.Equal(1, TestProcess.Run("mono", "BrilaLixCreateSymlink.exe " + args, dir, out output));
         }
     }
 }

@@ -25,7 +25,9 @@ namespace BrilaLix.CreateSymlink
             }
             catch (Exception)
             {
-                
+                // A link that could not be made or removed ends the process with exit code 1, as
+                // any other failure does.
+                Environment.Exit(1);
             }
         }
         private static void InitExceptionHandlers()
