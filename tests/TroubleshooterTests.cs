@@ -153,11 +153,16 @@ namespace BrilaLix.Tests
         [InlineData("RegMatch", true)]
         [InlineData("RegJson", true)]
         [InlineData("RegAbsent", true)]
+        [InlineData("RegKeyAbsent", true)]
+        [InlineData("RegOneFails", false)]
+        [InlineData("FilesOneFails", false)]
+        [InlineData("LogsOneFails", false)]
         [InlineData("NoSuchIssue", false)]
         public void DetectionsDecideWhetherTheSolutionRuns(string tag, bool applied)
         {
             RegistryManager.SetValue(mRegistry.BaseKeyPath, "TsProbe", "plain");
             RegistryManager.SetValue(mRegistry.BaseKeyPath, "TsProbeJson", "{\"renderer\": \"dx\", \"vcpus\": 2}");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(mRegistry.DataDir, "Logs")).FullName, "Probe.log"), "boot\n");
             Assert.Equal(applied, Troubleshoot(tag));
         }
 

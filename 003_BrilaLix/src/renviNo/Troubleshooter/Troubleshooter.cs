@@ -468,12 +468,14 @@ namespace BrilaLix.renviNo.Troubleshooter
                                     Common.Logger.Info("{0} got a false validation", fullFilePath);
                                     Common.Logger.Info("File Existence should be: " + f.ShouldExist.ToString());
                                     result = false;
+                                    break;
                                 }
                             }
                             else
                             {
                                 Common.Logger.Info("No path defined in FileExists");
                                 result = false;
+                                break;
                             }
                         }
                     }
@@ -515,6 +517,8 @@ namespace BrilaLix.renviNo.Troubleshooter
                         }
 
                         result = GoThroughRegistryValue(r);
+                        if (result == false)
+                            break;
                     }
                 }
                 else
@@ -551,7 +555,7 @@ namespace BrilaLix.renviNo.Troubleshooter
             {
 
                 string defaultValue = "regKeyNotExist";
-                string regFetchedValue = (string)key.GetValue(reg.Name, defaultValue);
+                string regFetchedValue = key == null ? defaultValue : (string)key.GetValue(reg.Name, defaultValue);
                 Common.Logger.Info("Expected Json Value/Actual Value: {0}/{1}", reg.Value, regFetchedValue);
 
                 //ShouldExist = true
@@ -676,6 +680,8 @@ namespace BrilaLix.renviNo.Troubleshooter
                             result = true;
                         }
 
+                        if (result == false)
+                            break;
                     }
                 }
                 else
@@ -750,7 +756,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                         // Read rest of the text
                         string text = file.ReadToEnd();
 
-                        int count = string.IsNullOrEmpty(text) ? 0 : text.Split('\n').Count();
+                        int count = string.IsNullOrEmpty(text) ? 0 : text.Split('\n').Count() - (text.EndsWith("\n") ? 1 : 0);
 
                         Common.Logger.Info("Remaing lines: " + count);
                         int occurrences =
@@ -969,7 +975,7 @@ namespace BrilaLix.renviNo.Troubleshooter
 
         static void bwSendStats(string status, string tag)
         {
-            Common.Stats.SendMiscellaneousStatsSync("troubleshooter", userGUID, status, tag, "2.5.83.6332", tsVersion);
+            Common.Stats.SendMiscellaneousStatsSync("troubleshooter", userGUID, status, tag, Common.RegistryManager.Instance.Version, tsVersion);
         }
         #endregion SendMiscTSStats
 
