@@ -38,7 +38,7 @@ namespace BrilaLix.BrilaLixUI
         {
             var macroNameFromUI = macroName;
             var macroKeyFromUI = macroKey;
-            mComboPropertyName.Text = mComboName;
+            mComboPropertyName.Text = macroName;
             string com = KMManager.GetInputmapperUserFilePath(
                 BrilaLixUIUtils.LastActivatedWindow.mTopBar.mAppTabButtons.SelectedTab.PackageName);
             foreach (IMAction ac in IMConfig.Instance.Primitives)
@@ -90,17 +90,17 @@ namespace BrilaLix.BrilaLixUI
                             mCombo.Events = json;
                             mCombo.Description = mComboPropertyName.Text.ToString();
                             KeymapCanvasWindow.sIsDirty = true;
-                            // Key.None means no key was pressed since the last save, or Backspace
-                            // cleared it, so the box text is stored as the key. This is also how a
-                            // mouse-button name shown in the box is saved. A pressed key is stored
-                            // in file form instead.
+                            // Key.None means no key was pressed since the last save: a mouse
+                            // button picked in the box is stored by the name in its Tag, a box that
+                            // Backspace emptied clears the key, else the key stays. A pressed key is
+                            // stored in file form.
                             if (mKeyValue == Key.None)
                             {
-                                if (mKeyTextBox.Text != null)
+                                if (mKeyTextBox.Tag != null)
                                 {
-                                    mCombo.Key = mKeyTextBox.Text.ToString();
+                                    mCombo.Key = mKeyTextBox.Tag.ToString();
                                 }
-                                else
+                                else if (mKeyTextBox.Text.Length == 0)
                                 {
                                     mCombo.Key = string.Empty;
                                 }
@@ -115,10 +115,11 @@ namespace BrilaLix.BrilaLixUI
                                 KMManager.CanvasWindow.SidebarWindow.mComboControl.AddGridComponents();
                             }
 
-                            // Reset so a later save without a new keypress keeps the box text.
-                            // mComboKey takes the new key so later saves still match this combo.
+                            // Reset so a later save without a new keypress keeps this key.
+                            // mComboKey takes the new key in UI form so later saves still match
+                            // this combo.
                             mKeyValue = Key.None;
-                            mComboKey= mCombo.Key;
+                            mComboKey= IMAPKeys.GetStringForUI(mCombo.Key);
                             // Runs once for each matching combo.
                             KMManager.SaveIMActions(false, false);
                         }
@@ -146,25 +147,28 @@ namespace BrilaLix.BrilaLixUI
 
         /// <summary>
         /// With Alt held, WPF reports Key.System and puts the real key in SystemKey. Only keys
-        /// listed in IMAPKeys.mDictKeys are accepted, and Backspace clears the choice. Every key is
-        /// marked handled so typed text never reaches the box.
+        /// listed in IMAPKeys.mDictKeys are accepted, in place of a mouse button, and Backspace
+        /// clears the choice. Every key is marked handled so typed text never reaches the box.
         /// </summary>
         private void mKeyTextBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.System && IMAPKeys.mDictKeys.ContainsKey(e.SystemKey))
             {
                 mKeyValue = e.SystemKey;
+                mKeyTextBox.Tag = null;
 
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + IMAPKeys.GetStringForUI(e.SystemKey));
             }
             else if (IMAPKeys.mDictKeys.ContainsKey(e.Key))
             {
                 mKeyValue = e.Key;
+                mKeyTextBox.Tag = null;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + IMAPKeys.GetStringForUI(e.Key));
             }
             else if (e.Key == Key.Back)
             {
                 mKeyValue = Key.None;
+                mKeyTextBox.Tag = null;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + string.Empty);
             }
 
@@ -181,9 +185,9 @@ namespace BrilaLix.BrilaLixUI
         }
 
         /// <summary>
-        /// The middle, right and X buttons can be trigger keys. The button name goes into Tag and
-        /// is shown through the locale binding. The checks run in order, so when several buttons
-        /// are down only the first one listed is taken.
+        /// The middle, right and X buttons can be trigger keys. The button name goes into Tag, in
+        /// place of a pressed key, and is shown through the locale binding. The checks run in
+        /// order, so when several buttons are down only the first one listed is taken.
         /// </summary>
         private void mKeyTextBox_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -191,24 +195,28 @@ namespace BrilaLix.BrilaLixUI
             {
                 e.Handled = true;
                 mKeyTextBox.Tag = "MouseMButton";
+                mKeyValue = Key.None;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseMButton");
             }
             else if (e.RightButton == MouseButtonState.Pressed)
             {
                 e.Handled = true;
                 mKeyTextBox.Tag = "MouseRButton";
+                mKeyValue = Key.None;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseRButton");
             }
             else if (e.XButton1 == MouseButtonState.Pressed)
             {
                 e.Handled = true;
                 mKeyTextBox.Tag = "MouseXButton1";
+                mKeyValue = Key.None;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseXButton1");
             }
             else if (e.XButton2 == MouseButtonState.Pressed)
             {
                 e.Handled = true;
                 mKeyTextBox.Tag = "MouseXButton2";
+                mKeyValue = Key.None;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseXButton2");
             }
 

@@ -75,6 +75,7 @@ namespace BrilaLix.BrilaLixUI
             else if (e.Key == Key.Back)
             {
                 keyValue = Key.None;
+                mKeyTextBox.Tag = null;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + string.Empty);
             }
             // Always handled, so typed characters never reach the box, even for unmapped keys.
@@ -111,8 +112,8 @@ namespace BrilaLix.BrilaLixUI
                 KMManager.sIsSaveComboClicked = true;
 
                 Combo combo = new Combo();
-                // Mouse buttons never set keyValue; they are stored in the Tag under the same name
-                // used for display.
+                // A mouse button clears keyValue and is stored in the Tag under the same name used
+                // for display; Backspace clears both.
                 if (keyValue == Key.None)
                 {
                     if (mKeyTextBox.Tag != null)
@@ -154,29 +155,33 @@ namespace BrilaLix.BrilaLixUI
 
         private void mKeyTextBox_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Only the first pressed button in this order is taken.
+            // Only the first pressed button in this order is taken, in place of a pressed key.
             if (e.MiddleButton == MouseButtonState.Pressed)
             {
                 e.Handled = true;
                 mKeyTextBox.Tag = "MouseMButton";
+                keyValue = Key.None;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseMButton");
             }
             else if (e.RightButton == MouseButtonState.Pressed)
             {
                 e.Handled = true;
                 mKeyTextBox.Tag = "MouseRButton";
+                keyValue = Key.None;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseRButton");
             }
             else if (e.XButton1 == MouseButtonState.Pressed)
             {
                 e.Handled = true;
                 mKeyTextBox.Tag = "MouseXButton1";
+                keyValue = Key.None;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseXButton1");
             }
             else if (e.XButton2 == MouseButtonState.Pressed)
             {
                 e.Handled = true;
                 mKeyTextBox.Tag = "MouseXButton2";
+                keyValue = Key.None;
                 BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + "MouseXButton2");
             }
 
