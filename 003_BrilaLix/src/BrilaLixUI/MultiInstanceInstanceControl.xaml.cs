@@ -84,7 +84,7 @@ namespace BrilaLix.BrilaLixUI
 		/// <summary>
 		/// Returns the smallest id from 1 up whose digits appear in no name in VmList. A match is
 		/// by substring, so "Android_2" marks 2 as taken. With {"Android", "Android_1",
-		/// "Android_2"} it returns 3. Once the search reaches max, it logs and returns -1.
+		/// "Android_2"} it returns 3. Once the search passes max, it logs and returns -1.
 		/// </summary>
 		private static int GetVmIdToCreate()
 		{
@@ -103,7 +103,7 @@ namespace BrilaLix.BrilaLixUI
 				}
 				vmId++;
 			}
-			if (vmId >= max)
+			if (vmId > max)
             {
                 Logger.Error("Cannot create more than {0} vmInstances", new object[]
                                 {

@@ -210,7 +210,8 @@ namespace BrilaLix.BrilaLixUI
         {
             try
             {
-                sDeletingVmInstance.Add(sender.ToString());
+                lock (sDeletingVmInstance)
+                    sDeletingVmInstance.Add(sender.ToString());
                 if (BrilaLixUIUtils.DictWindows.ContainsKey(sender.ToString()))
                 {
                     // A running instance is closed first and the delete worker is started from its
@@ -243,11 +244,17 @@ namespace BrilaLix.BrilaLixUI
 
         /// <summary>
         /// Starts the delete on the application's dispatcher, which outlives every window, so that
-        /// its completion runs; the client stays up while the name is being deleted.
+        /// its completion runs; the client stays up while the name is being deleted. A delete still
+        /// running keeps its worker, and this one gets a new worker.
         /// </summary>
         private void RunDeleteWorker(string vmName)
         {
-            Application.Current.Dispatcher.Invoke(new Action(() => this.BGDeleteInstance.RunWorkerAsync(vmName)));
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                if (this.BGDeleteInstance.IsBusy)
+                    mBGDeleteInstance = null;
+                this.BGDeleteInstance.RunWorkerAsync(vmName);
+            }));
         }
 
         private void BGDeleteInstance_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -277,13 +284,15 @@ namespace BrilaLix.BrilaLixUI
                 }
                 else
                 {
-                    sDeletingVmInstance.Remove(vmName);
+                    lock (sDeletingVmInstance)
+                        sDeletingVmInstance.Remove(vmName);
                 }
             }
             catch (System.Exception expn)
             {
                 Logger.Error("Exception in deleting instance... Err : " + expn.ToString());
-                sDeletingVmInstance.Remove(vmName);
+                lock (sDeletingVmInstance)
+                    sDeletingVmInstance.Remove(vmName);
             }
         }
 
@@ -310,7 +319,8 @@ namespace BrilaLix.BrilaLixUI
                 string vmName = e.Result as string;
                 // Success path: the name leaves the deleting list only after the agent confirmed
                 // the delete.
-                sDeletingVmInstance.Remove(vmName);
+                lock (sDeletingVmInstance)
+                    sDeletingVmInstance.Remove(vmName);
             }
             BrilaLixUIUtils.ShutdownIfNoWindowLeft();
         }
