@@ -265,6 +265,8 @@ namespace BrilaLix.BrilaLixUI
 						InteropWindow.WM_COPYDATA,
 						IntPtr.Zero,
 						copyDataPtr);
+				Marshal.FreeCoTaskMem(copyDataStruct.lpData);
+				Marshal.FreeCoTaskMem(copyDataPtr);
 			}));
 		}
 
@@ -385,22 +387,26 @@ namespace BrilaLix.BrilaLixUI
 							mTranslucentControlsHandle = IntPtr.Zero;
 							try
 							{
-								BrilalixProcessHelper.RunCKeyMapUI(args);
+								Process overlay = BrilalixProcessHelper.RunCKeyMapUI(args);
 
 								mTranslucentControlsVisible = true;
 								AddTranslucentControlHandle();
 								SwitchTranslucentControlsImage(true, false);
 
 								// Blocks this queue, polling once a second, until the window
-								// appears. Later queued items wait behind it.
-								while (mTranslucentControlsHandle == IntPtr.Zero)
+								// appears or the overlay process exits. Later queued items wait
+								// behind it.
+								while (mTranslucentControlsHandle == IntPtr.Zero && !overlay.HasExited)
 								{
 									Thread.Sleep(1000);
 									AddTranslucentControlHandle();
 								}
 
+								// An overlay that exited without a window is not shown.
+								mTranslucentControlsVisible = mTranslucentControlsHandle != IntPtr.Zero;
 								// A stored transparency of 0 hides the overlay again right away.
-								SliderValueChanged(RegistryManager.Instance.TranslucentControlsTransparency);
+								if (mTranslucentControlsVisible)
+									SliderValueChanged(RegistryManager.Instance.TranslucentControlsTransparency);
 							}
 							catch (Exception ex)
 							{
@@ -421,6 +427,8 @@ namespace BrilaLix.BrilaLixUI
 							InteropWindow.WM_COPYDATA,
 							IntPtr.Zero,
 							copyDataPtr);
+					Marshal.FreeCoTaskMem(copyDataStruct.lpData);
+					Marshal.FreeCoTaskMem(copyDataPtr);
 
 					mTranslucentControlsVisible = true;
 				}
@@ -435,7 +443,10 @@ namespace BrilaLix.BrilaLixUI
 					if (mTranslucentControlsVisible &&
 							mTranslucentControlsHandle != IntPtr.Zero)
 					{
-						if (!InteropWindow.ShowWindow(mTranslucentControlsHandle, 0))
+						// ShowWindow returns the earlier visibility, not success: the overlay
+						// failed to hide only when it is still visible.
+						InteropWindow.ShowWindow(mTranslucentControlsHandle, 0);
+						if (InteropWindow.IsWindowVisible(mTranslucentControlsHandle))
 						{
 							uint pid = 0;
 							// if fails, kill process
@@ -446,7 +457,7 @@ namespace BrilaLix.BrilaLixUI
 								if (process != null)
 								{
 									process.Kill();
-									SwitchTranslucentControlsImage(true, false);
+									SwitchTranslucentControlsImage(true, true);
 								}
 							}
 						}
