@@ -128,8 +128,8 @@ namespace BrilaLix.BrilaLixUI
 
                 IEnumerable<XpacksContext> xpacks = from b in Instance.XpacksList where b.AppPackage == appPackage select b;
 
-                // An existing package folder, even a partial one from an earlier failed attempt,
-                // blocks any new download.
+                // An existing package folder blocks a new download while one runs; a failed
+                // attempt removes its folder, so a later call downloads again.
                 if (xpacks.Count() > 0 && IsWithinXpacksDirectory(appPackage) && !Directory.Exists(Path.Combine(Strings.XpacksDirectory, appPackage)))
                 {
                         Directory.CreateDirectory(Path.Combine(Strings.XpacksDirectory, appPackage));
@@ -168,8 +168,8 @@ namespace BrilaLix.BrilaLixUI
                             }
                             else
                             {
-                                // Only the icon is reset. The package folder stays, so later calls
-                                // for this package skip the download.
+                                // The icon is reset and the package folder removed, so a later
+                                // call for this package downloads it again.
                                 RevertXpackStateWhenError(parentWindow, appPackage, icon);
                             }
                         },
@@ -185,10 +185,18 @@ namespace BrilaLix.BrilaLixUI
         }
 
         /// <summary>
-        /// Change UI to match error state
+        /// Change UI to match error state, and remove the package folder of the failed attempt
         /// </summary>
         private void RevertXpackStateWhenError(MainWindow parentWindow, string appPackage, AppIcon icon)
         {
+            try
+            {
+                Directory.Delete(Path.Combine(Strings.XpacksDirectory, appPackage), true);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Could not remove Xpack folder for package " + appPackage + ". Error: " + ex.ToString());
+            }
             // The icon stays null when no window was given, and that case is skipped.
             if (parentWindow != null && icon != null)
             {
@@ -273,7 +281,6 @@ namespace BrilaLix.BrilaLixUI
                 int hashCode = 13;
                hashCode = this.ContentId != null ? this.ContentId.GetHashCode() : 0;
                 hashCode = (hashCode * 397) ^ (this.AppPackage != null ? this.AppPackage.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (this.XpackUrl != null ? this.XpackUrl.GetHashCode() : 0);
                 return hashCode;
             }
         }
