@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -54,7 +55,8 @@ namespace BrilaLix.renviNo.BrilaLixUI
         /// <param name="e">The <see cref="RunWorkerCompletedEventArgs" /> instance containing the event data.</param>
         private static void BrilaLixUpdateBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Result != null)
+            // A check or download that threw has no result to read.
+            if (e.Error == null && e.Result != null)
             {
                 BrilaLixUpdateData data = (BrilaLixUpdateData)e.Result;
                 if (IsSignedByBrilaLix(data.UpdateDownloadLocation) &&
@@ -160,11 +162,13 @@ namespace BrilaLix.renviNo.BrilaLixUI
                 string subject = dalnerioCertificate.SubjectName.Name;
                 Logger.Debug("Certificate issued by: " + subject);
                 CultureInfo cInfo = CultureInfo.CurrentCulture;
-                if (cInfo.CompareInfo.IndexOf(subject, "Dalnerio Systems, Inc.",
-                    CompareOptions.IgnoreCase) >= 0)
+                // The signer's own name must be the vendor's, not merely contain it.
+                if (cInfo.CompareInfo.Compare(dalnerioCertificate.GetNameInfo(X509NameType.SimpleName, false),
+                    "Dalnerio Systems, Inc.", CompareOptions.IgnoreCase) == 0)
                 {
                     Logger.Info("File signed by BrilaLix");
-                    if (dalnerioCertificate.Verify())
+                    // Both the certificate's chain and the file's signature over its contents must hold.
+                    if (dalnerioCertificate.Verify() && IsFileSignatureValid(filePath))
                     {
                         Logger.Info("Certificate verified");
                         success = true;
@@ -186,6 +190,63 @@ namespace BrilaLix.renviNo.BrilaLixUI
             }
             return success;
         }
+
+        /// <summary>
+        /// Checks the file's Authenticode signature with WinVerifyTrust, so a file altered after
+        /// signing fails.
+        /// </summary>
+        private static bool IsFileSignatureValid(string filePath)
+        {
+            WinTrustFileInfo fileInfo = new WinTrustFileInfo();
+            fileInfo.cbStruct = Marshal.SizeOf(typeof(WinTrustFileInfo));
+            fileInfo.pcwszFilePath = filePath;
+            WinTrustData trustData = new WinTrustData();
+            trustData.cbStruct = Marshal.SizeOf(typeof(WinTrustData));
+            trustData.dwUIChoice = 2;       // WTD_UI_NONE
+            trustData.dwUnionChoice = 1;    // WTD_CHOICE_FILE
+            trustData.pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, trustData.pFile, false);
+                return WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, ref trustData) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(trustData.pFile, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(trustData.pFile);
+            }
+        }
+
+        private static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public int cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice;
+            public int fdwRevocationChecks;
+            public int dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid actionId, ref WinTrustData data);
 
         /// <summary>
         /// Check for valid checksum
