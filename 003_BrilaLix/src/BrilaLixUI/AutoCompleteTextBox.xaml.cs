@@ -64,8 +64,9 @@ namespace BrilaLix.BrilaLixUI
         public void AddSuggestions(List<string> listOfSuggestions)
         {
             mListData.Clear();
-            // The given list is kept by reference and is searched on every text change.
-            mListData = listOfSuggestions;
+            // A copy of the given list is kept and searched on every text change, so the clear
+            // above never empties the caller's list.
+            mListData = new List<string>(listOfSuggestions);
         }
 
         void mAutoComboBox_TextChanged(string msg)

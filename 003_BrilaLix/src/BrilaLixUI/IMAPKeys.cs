@@ -179,7 +179,7 @@ namespace BrilaLix.BrilaLixUI
 			uint num = InteropWindow.MapVirtualKey((uint)virtualKey, 0u);
 			IntPtr keyboardLayout = InteropWindow.GetKeyboardLayout(0u);
 			StringBuilder stringBuilder = new StringBuilder();
-			InteropWindow.ToUnicodeEx((uint)virtualKey, num, new byte[255], stringBuilder, 5, 0u, keyboardLayout);
+			InteropWindow.ToUnicodeEx((uint)virtualKey, num, new byte[256], stringBuilder, 5, 0u, keyboardLayout);
 			return stringBuilder.ToString();
 		}
 

@@ -128,8 +128,8 @@ namespace BrilaLix.BrilaLixUI
         }
 
         /// <summary>
-        /// Only checking writes the change that stops the video for this package. Unchecking
-        /// changes the image alone.
+        /// Checking writes the change that stops the video for this package; unchecking writes it
+        /// back.
         /// </summary>
         private void DoNotPromptManageGP_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
@@ -141,6 +141,7 @@ namespace BrilaLix.BrilaLixUI
             else
             {
                 mDoNotPromptChkBx.ImageName = "bgpcheckbox";
+                ParentWindow.mWelcomeTab.mHomeApp.ChangeAppJsonForVideo(mPackageName, true);
             }
             e.Handled = true;
         }

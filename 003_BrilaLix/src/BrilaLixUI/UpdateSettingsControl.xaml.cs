@@ -37,6 +37,13 @@ namespace BrilaLix.BrilaLixUI
             // is not written twice per event if the same handler is attached again.
             ParentWindow.mTopBar.ChangePercent -= ChangeDownloadingPercentContent;
             ParentWindow.mTopBar.ChangePercent += ChangeDownloadingPercentContent;
+            // Each opening of the settings builds a new control, so both handlers are removed when
+            // its window closes.
+            ParentSettingsWindow.Closed += delegate
+            {
+                ParentWindow.mTopBar.ChangePercent -= ChangeDownloadingPercentContent;
+                BrilaLixUpdater.StateChanged -= new Action(BrilaLixUpdater_StateChanged);
+            };
         }
 
         void ChangeDownloadingPercentContent(int percent)

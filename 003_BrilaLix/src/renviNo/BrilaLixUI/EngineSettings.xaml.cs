@@ -137,6 +137,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
                 StartInfo = start
             };
             proc.Start();
+            proc.Dispose();
             e.Handled = true;
             BrilaLixUIUtils.CloseContainerWindow(this);
         }
@@ -190,7 +191,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
             if (e.DataObject.GetDataPresent(typeof(String)))
             {
                 string clipboard = (string)e.DataObject.GetData(typeof(string));
-                Regex regex = new Regex(String.Format("[{0}-{1}]+", mMinCpu, mMaxCpu));
+                Regex regex = new Regex(String.Format("^[{0}-{1}]+$", mMinCpu, mMaxCpu));
                 if (!regex.IsMatch(clipboard))
                 {
                     e.CancelCommand();
@@ -207,7 +208,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
             if (e.DataObject.GetDataPresent(typeof(String)))
             {
                 string clipboard = (string)e.DataObject.GetData(typeof(string));
-                Regex regex = new Regex("[0-9]+");
+                Regex regex = new Regex("^[0-9]+$");
                 if (!regex.IsMatch(clipboard))
                 {
                     e.CancelCommand();
@@ -247,8 +248,9 @@ namespace BrilaLix.renviNo.BrilaLixUI
             string result = "";
             try
             {
-                ManagementObjectSearcher search = new ManagementObjectSearcher(query);
-                foreach (ManagementObject item in search.Get())
+                using (ManagementObjectSearcher search = new ManagementObjectSearcher(query))
+                using (ManagementObjectCollection items = search.Get())
+                foreach (ManagementObject item in items)
                 {
                     counter++;
                     PropertyDataCollection property = item.Properties;

@@ -193,8 +193,9 @@ namespace BrilaLix.renviNo.BrilaLixUI
             }
             else if (currentResolution == CustomResolution)
             {
-                width = Convert.ToInt32(CustomResX.Text);
-                height = Convert.ToInt32(CustomResY.Text);
+                // An empty or non-whole custom size applies nothing.
+                if (!int.TryParse(CustomResX.Text, out width) || !int.TryParse(CustomResY.Text, out height))
+                    return;
             }
             else
             {
@@ -276,7 +277,9 @@ namespace BrilaLix.renviNo.BrilaLixUI
 
         private void CustomResX_LostFocus(object sender, RoutedEventArgs e)
         {
-            int width = Convert.ToInt32(CustomResX.Text);
+            int width;
+            if (!int.TryParse(CustomResX.Text, out width))
+                return;
             // Integer division rounds the width down to a multiple of 16, and the height follows
             // at 16:9. For example, 1000 becomes 992, giving 992 x 558.
             width = (Convert.ToInt32(width / 16)) * 16;
@@ -286,7 +289,9 @@ namespace BrilaLix.renviNo.BrilaLixUI
 
         private void CustomResY_LostFocus(object sender, RoutedEventArgs e)
         {
-            int height = Convert.ToInt32(CustomResY.Text);
+            int height;
+            if (!int.TryParse(CustomResY.Text, out height))
+                return;
             // The height is rounded down to a multiple of 9, and the width follows at 16:9. For
             // example, 700 becomes 693, giving 1232 x 693.
             height = (Convert.ToInt32(height / 9)) * 9;
