@@ -7,16 +7,16 @@ namespace BrilaLix.renviNo.Troubleshooter
     /// </summary>
     public class Detection
     {
-        public System.Collections.Generic.List<BrilaLix.renviNo.Troubleshooter.FileExist> FileExists { get; set; }
+        public List<FileExist> FileExists { get; set; }
 
-        public BrilaLix.renviNo.Troubleshooter.Programming Programming { get; set; }
+        public Programming Programming { get; set; }
 
         /// <summary>
         /// Singular name despite holding a list; renaming it breaks matching with existing JSON
         /// keys.
         /// </summary>
-        public System.Collections.Generic.List<BrilaLix.renviNo.Troubleshooter.RegValue> RegValue { get; set; }
+        public List<RegValue> RegValue { get; set; }
 
-        public System.Collections.Generic.List<BrilaLix.renviNo.Troubleshooter.Log> Logs { get; set; }
+        public List<Log> Logs { get; set; }
     }
 }

@@ -71,20 +71,17 @@ namespace BrilaLix.renviNo.Troubleshooter
             {
                 case (WM_USER + 64):
                     Common.Logger.Info("Received message WM_USER_TROUBLESHOOT_STUCK_AT_LOADING");
-                    string tag = STUCK_AT_LOADING_TAG;
-                    AddToQueue(tag);
+                    AddToQueue(STUCK_AT_LOADING_TAG);
 
                     break;
                 case (WM_USER + 65):
                     Common.Logger.Info("Received message WM_USER_TROUBLESHOOT_BLACK_SCREEN");
-                    tag = BLACK_SCREEN_TAG;
-                    AddToQueue(tag);
+                    AddToQueue(BLACK_SCREEN_TAG);
                     break;
 
                 case (WM_USER + 66):
                     Common.Logger.Info("Received message WM_USER_TROUBLESHOOT_RPC");
-                    tag = RPC_ERROR_TAG;
-                    AddToQueue(tag);
+                    AddToQueue(RPC_ERROR_TAG);
                     break;
             }
             base.WndProc(ref m);
@@ -247,8 +244,8 @@ namespace BrilaLix.renviNo.Troubleshooter
         {
             try
             {
-                int PartnerChannelPort = Common.RegistryManager.Instance.PartnerServerPort;
-                string url = String.Format("http://127.0.0.1:{0}/{1}", PartnerChannelPort,
+                int partnerServerPort = Common.RegistryManager.Instance.PartnerServerPort;
+                string url = String.Format("http://127.0.0.1:{0}/{1}", partnerServerPort,
                                            Common.Strings.IsGMVisible);
 
                 Dictionary<string, string> reqParams = new Dictionary<string, string>();
@@ -723,7 +720,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                         Common.Logger.Info("jsonString" + jsonString);
 
                         TroubleshooterLogsReadingJson logsReadingObject = null;
-                        LogsIssue LogsIssueObj = null;
+                        LogsIssue logsIssueObj = null;
                         if (!string.IsNullOrEmpty(jsonString))
                         {
                             logsReadingObject = Newtonsoft.Json.JsonConvert.DeserializeObject<TroubleshooterLogsReadingJson>(jsonString);
@@ -733,13 +730,13 @@ namespace BrilaLix.renviNo.Troubleshooter
                             {
                                 if (logsReadingObject.LogsIssues != null)
                                 {
-                                    LogsIssueObj = logsReadingObject.LogsIssues.FirstOrDefault((x) => x.Value == issueTag);
+                                    logsIssueObj = logsReadingObject.LogsIssues.FirstOrDefault((x) => x.Value == issueTag);
                                 }
                             }
 
-                            if (LogsIssueObj != null)
+                            if (logsIssueObj != null)
                             {
-                                lastReadLine = LogsIssueObj.LastReadLine;
+                                lastReadLine = logsIssueObj.LastReadLine;
 
                                 Common.Logger.Info("Total lines: " + lastReadLine);
                             }
@@ -769,12 +766,12 @@ namespace BrilaLix.renviNo.Troubleshooter
                             logsReadingObject = new TroubleshooterLogsReadingJson();
                         }
 
-                        if (LogsIssueObj == null)
+                        if (logsIssueObj == null)
                         {
-                            LogsIssueObj = new LogsIssue();
+                            logsIssueObj = new LogsIssue();
                         }
-                        LogsIssueObj.Value = issueTag;
-                        LogsIssueObj.LastReadLine = lastReadLine;
+                        logsIssueObj.Value = issueTag;
+                        logsIssueObj.LastReadLine = lastReadLine;
 
                         if (logsReadingObject.LogsIssues == null)
                         {
@@ -783,7 +780,7 @@ namespace BrilaLix.renviNo.Troubleshooter
 
                         if (logsReadingObject.LogsIssues.FirstOrDefault((x) => x.Value == issueTag) == null)
                         {
-                            logsReadingObject.LogsIssues.Add(LogsIssueObj);
+                            logsReadingObject.LogsIssues.Add(logsIssueObj);
                         }
 
                         Common.RegistryManager.Instance.TroubleshooterLogsReadingJson = Newtonsoft.Json.JsonConvert.SerializeObject(logsReadingObject);
@@ -838,8 +835,7 @@ namespace BrilaLix.renviNo.Troubleshooter
 
             if (issue != null && issue.Combinations != null && issue.Combinations.Count > 0)
             {
-                var combinations = new List<Combination>();
-                combinations = issue.Combinations;
+                var combinations = issue.Combinations;
 
                 Combination lastCombination = combinations.Last();
                 Detection detectionOfLastComb = lastCombination.Detection;
@@ -1003,19 +999,19 @@ namespace BrilaLix.renviNo.Troubleshooter
             }
 
             //Get BluesStack version from Registry and compare version in json, if version does not match, take default json version, i.e, AllVersions
-            string bsVersion = Common.RegistryManager.Instance.Version;
+            string brilaLixVersion = Common.RegistryManager.Instance.Version;
 
-            if (string.IsNullOrEmpty(bsVersion))
+            if (string.IsNullOrEmpty(brilaLixVersion))
             {
                 Common.Logger.Info("BrilaLix Version registry is null");
                 return false;
             }
 
-            version = versions.Find((x) => x.Value.Contains(bsVersion));
+            version = versions.Find((x) => x.Value.Contains(brilaLixVersion));
 
             if (version == null)
             {
-                Common.Logger.Info(bsVersion + " BrilaLix version not found in json");
+                Common.Logger.Info(brilaLixVersion + " BrilaLix version not found in json");
             }
 
             if (version == null ||
@@ -1087,8 +1083,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                                 {
                                     Common.Logger.Info("Problem detected again in {0} minutes before previous troubleshooting", minute);
                                     Common.Logger.Info("Not troubleshooting");
-                                    result = false;
-                                    return result;
+                                    return false;
                                 }
                                 else
                                 {
@@ -1177,7 +1172,7 @@ namespace BrilaLix.renviNo.Troubleshooter
             try
             {
                 Common.Logger.Info("In method CreateTroubleshooterFrequencyRegistry");
-                var TroubleshooterJson = new TroubleshooterExecutedJson();
+                var troubleshooterExecJsonObj = new TroubleshooterExecutedJson();
                 string json = Common.RegistryManager.Instance.TroubleshooterFrequencyJson;
 
                 if (string.IsNullOrEmpty(json))
@@ -1185,16 +1180,16 @@ namespace BrilaLix.renviNo.Troubleshooter
                     Common.Logger.Info("TroubleshooterFrequnecyJson does not exist");
                     int time = Common.RegistryManager.Instance.TroubleshooterDuration;
                     int frequency = Common.RegistryManager.Instance.TroubleshooterFrequency;
-                    TroubleshooterJson.Time = time;
-                    TroubleshooterJson.Frequency = frequency;
+                    troubleshooterExecJsonObj.Time = time;
+                    troubleshooterExecJsonObj.Frequency = frequency;
 
-                    TroubleshooterJson.RegIssues = new List<RegIssue>();
-                    CreateIssueTagForJson(issueTag, TroubleshooterJson);
+                    troubleshooterExecJsonObj.RegIssues = new List<RegIssue>();
+                    CreateIssueTagForJson(issueTag, troubleshooterExecJsonObj);
 
-                    string JsonString = Newtonsoft.Json.JsonConvert.SerializeObject(TroubleshooterJson);
+                    string jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(troubleshooterExecJsonObj);
                     Common.RegistryManager.Instance.TroubleshooterDuration = time;
                     Common.RegistryManager.Instance.TroubleshooterFrequency = frequency;
-                    Common.RegistryManager.Instance.TroubleshooterFrequencyJson = JsonString;
+                    Common.RegistryManager.Instance.TroubleshooterFrequencyJson = jsonString;
                 }
                 else
                 {
@@ -1220,8 +1215,7 @@ namespace BrilaLix.renviNo.Troubleshooter
             Common.Logger.Info("Inside DoContactSupportDialogTroubleshooting");
             string message = Locale.Strings.GetLocalizedString(solution.MessageTag);
             BackgroundThreadMessageBox(message, "BrilaLix");
-            bool result = true;
-            return result;
+            return true;
         }
         #endregion DoContactSupportDialogTroubleshooting
 
@@ -1674,7 +1668,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                 //Get adb port, to pass commands from this adb
                 int adbActivePort = Common.Utils.GetAdbPort();
 
-                string GuestAddr = string.Format("localhost:{0}", adbActivePort);
+                string guestAddr = string.Format("localhost:{0}", adbActivePort);
 
                 //start-server
                 Common.Logger.Info("Starting HD-ADB");
@@ -1682,14 +1676,14 @@ namespace BrilaLix.renviNo.Troubleshooter
                 System.Threading.Thread.Sleep(3000);
                 Common.Logger.Info("Started HD-ADB");
 
-                //adb connect <GuestAddr>
-                Common.Utils.RunCmdAsync(adbExePath, string.Format("connect {0}", GuestAddr));
+                //adb connect <guestAddr>
+                Common.Utils.RunCmdAsync(adbExePath, string.Format("connect {0}", guestAddr));
                 System.Threading.Thread.Sleep(250);
 
                 //Get logcat
                 for (int i = 0; i < 5; i++)
                 {
-                    string arguments = "-s " + GuestAddr + " shell logcat -d -v threadtime";
+                    string arguments = "-s " + guestAddr + " shell logcat -d -v threadtime";
                     Troubleshooter.CmdRes res = RunCmd(adbExePath, arguments, null);
 
                     string resultLogcat = res.StdOut;
@@ -1718,7 +1712,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                         }
                         else
                         {
-                            string cmd = "-s " + GuestAddr + " shell logcat -c";
+                            string cmd = "-s " + guestAddr + " shell logcat -c";
                             Common.Utils.RunCmdAsync(adbExePath, cmd);
                         }
                     }
@@ -1804,8 +1798,8 @@ namespace BrilaLix.renviNo.Troubleshooter
             Common.Logger.Info("In method SendFrontendReadyStats");
             try
             {
-                int PartnerChannelPort = Common.RegistryManager.Instance.FrontendServerPort;
-                string url = String.Format("http://127.0.0.1:{0}/{1}", PartnerChannelPort,
+                int frontendServerPort = Common.RegistryManager.Instance.FrontendServerPort;
+                string url = String.Format("http://127.0.0.1:{0}/{1}", frontendServerPort,
                                              Common.Strings.SendFrontendReadyStats);
 
                 Dictionary<string, string> reqParams = new Dictionary<string, string>();
@@ -1822,14 +1816,12 @@ namespace BrilaLix.renviNo.Troubleshooter
         #region GoogleRPCProgrammingMethod
         bool GoogleRPCProgrammingMethod()
         {
-            bool flag = true;
-            return flag;
+            return true;
         }
 
         bool FooMethod()
         {
-            bool flag = false;
-            return flag;
+            return false;
         }
         #endregion
 
@@ -1839,7 +1831,7 @@ namespace BrilaLix.renviNo.Troubleshooter
             try
             {
                 Common.Logger.Info("CheckForStuckAtInitialization");
-                int AppIsRunningCounter = 0;
+                int appIsRunningCounter = 0;
 
                 if (!string.IsNullOrEmpty(Common.RegistryManager.Instance.TroubleshooterTestStuckAtLoading))
                 {
@@ -1848,11 +1840,11 @@ namespace BrilaLix.renviNo.Troubleshooter
                 }
 
                 // For 3 minutes 
-                while (AppIsRunningCounter < 36)
+                while (appIsRunningCounter < 36)
                 {
                     // Detect from Partner , if app is running
-                    int PartnerChannelPort = Common.RegistryManager.Instance.PartnerServerPort;
-                    string url = string.Format("http://127.0.0.1:{0}/{1}", PartnerChannelPort,
+                    int partnerServerPort = Common.RegistryManager.Instance.PartnerServerPort;
+                    string url = string.Format("http://127.0.0.1:{0}/{1}", partnerServerPort,
                                                  Common.Strings.IsAppDisplayed);
 
                     Dictionary<string, string> reqParams = new Dictionary<string, string>();
@@ -1869,7 +1861,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                     }
                     else
                     {
-                        AppIsRunningCounter++;
+                        appIsRunningCounter++;
                         System.Threading.Thread.Sleep(5000);
                     }
                 }
