@@ -1,8 +1,3 @@
-#region Using directives
-
-
-#endregion
-
 namespace BrilaLix.Common
 {
     /// <summary>

@@ -94,7 +94,7 @@ namespace BrilaLix.InstallerWrapper
 		{
 			// Exit code 2 from setup starts the installed app instead of exiting with that code;
 			// RunBrilaLix exits with 0 itself.
-			if (exitCode == 2)
+			if (exitCode == (int)PartialUpdaterCodes.LAUNCH_BRILALIX_ON_SUCCESS)
 			{
 				RunBrilaLix();
 				return;
@@ -108,16 +108,16 @@ namespace BrilaLix.InstallerWrapper
 			// "_china_gmgr64".
 			string registrySuffix = ((string.Compare("china_gmgr64", "bgp", true) == 0) ? string.Empty : "_china_gmgr64");
 
-			string sWOWBluestackPath = Path.Combine("Software", string.Format("BrilaLix{0}", registrySuffix));
-			var Key = Registry.LocalMachine.OpenSubKey(sWOWBluestackPath);
+			string wowBrilaLixPath = Path.Combine("Software", string.Format("BrilaLix{0}", registrySuffix));
+			var key = Registry.LocalMachine.OpenSubKey(wowBrilaLixPath);
 			
-			if(Key != null)
+			if(key != null)
 			{
-                string bsPath = (string)Key.GetValue("InstallDir", null);
-                if (!string.IsNullOrEmpty(bsPath))
+                string brilaLixPath = (string)key.GetValue("InstallDir", null);
+                if (!string.IsNullOrEmpty(brilaLixPath))
                 {
-                    string bsExePath = Path.Combine(bsPath, "BrilaLix.exe");
-                    if (File.Exists(bsExePath))
+                    string brilaLixExePath = Path.Combine(brilaLixPath, "BrilaLix.exe");
+                    if (File.Exists(brilaLixExePath))
                     {
                         String args = "-force";
 
@@ -127,17 +127,17 @@ namespace BrilaLix.InstallerWrapper
                             // ProcessUtils, so it does not inherit administrator rights.
                             if (IsAdministrator())
                             {
-                                ProcessUtils.ExecuteProcessUnElevated(bsExePath, args, bsPath);
+                                ProcessUtils.ExecuteProcessUnElevated(brilaLixExePath, args, brilaLixPath);
                             }
                             else
                             {
-                                System.Diagnostics.Process.Start(bsExePath, args);
+                                System.Diagnostics.Process.Start(brilaLixExePath, args);
                             }
                         }
                         catch (Exception ex)
                         {
                             MessageBox.Show(string.Format("Couldn't launch {0} from {1}\n{2}",
-                                                            sProductName, bsExePath, ex.Message));
+                                                            sProductName, brilaLixExePath, ex.Message));
                         }
                     }
                 }
@@ -194,13 +194,7 @@ namespace BrilaLix.InstallerWrapper
 			{
 				return args;
 			}
-			return string.Format("{0} -md5={1} -parentpath=\"{2}\" -app64={3}", new object[]
-			{
-				args,
-				md5,
-                parentFilePath,
-                appName64
-			});
+			return string.Format("{0} -md5={1} -parentpath=\"{2}\" -app64={3}", args, md5, parentFilePath, appName64);
 		}
 
 
