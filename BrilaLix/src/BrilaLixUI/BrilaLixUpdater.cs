@@ -29,7 +29,7 @@ namespace BrilaLix.BrilaLixUI
 
         internal static event Action StateChanged;
 
-        internal static BrilaLixUpdateData sBstUpdateData;
+        internal static BrilaLixUpdateData sBrilaLixUpdateData;
 
         private static string InstallerPath
         {
@@ -49,7 +49,7 @@ namespace BrilaLix.BrilaLixUI
                     BrilaLixUpdateData data = JsonConvert.DeserializeObject<BrilaLixUpdateData>(response);
                     if (data != null && data.UpdateAvailable)
                     {
-                        sBstUpdateData = data;
+                        sBrilaLixUpdateData = data;
                         SetState(UpdateState.UPDATE_AVAILABLE);
                     }
                 }
@@ -125,7 +125,7 @@ namespace BrilaLix.BrilaLixUI
         public string ClientVersion { get; set; }
 
         [JsonProperty("update_description")]
-        public List<string> UpdateDescrption { get; set; }
+        public List<string> UpdateDescription { get; set; }
 
         [JsonProperty("detailed_changelogs_url")]
         public string DetailedChangeLogsUrl { get; set; }

@@ -51,9 +51,5 @@ namespace BrilaLix.BrilaLixUI
 				this.mEvents = value;
 			}
 		}
-
-		public Combo()
-		{
-		}
 	}
 }

@@ -36,25 +36,23 @@ namespace BrilaLix.BrilaLixUI
         /// </summary>
         private void PopulateScript(string macroName, string macroKey)
         {
-            var macroNameFromUI = macroName;
-            var macroKeyFromUI = macroKey;
             mComboPropertyName.Text = macroName;
-            string com = KMManager.GetInputmapperUserFilePath(
+            string userFilePath = KMManager.GetInputmapperUserFilePath(
                 BrilaLixUIUtils.LastActivatedWindow.mTopBar.mAppTabButtons.SelectedTab.PackageName);
-            foreach (IMAction ac in IMConfig.Instance.Primitives)
+            foreach (IMAction action in IMConfig.Instance.Primitives)
             {
-                if (ac.Type.Equals(KeyActionType.Combo))
+                if (action.Type.Equals(KeyActionType.Combo))
                 {
-                    var mCombo = ac as Combo;
-                    if (IMAPKeys.GetStringForUI(mCombo.Key).Equals(macroKey)
+                    var combo = action as Combo;
+                    if (IMAPKeys.GetStringForUI(combo.Key).Equals(macroKey)
                     ||
-                    (IMAPKeys.GetStringForUI(LocaleStrings.GetLocalizedString(Constants.ImapLocaleStringsConstant + mCombo.Key, false)).Equals(macroKeyFromUI.ToString())
-                    && IMConfig.Instance.GetUIString(mCombo.Description).Equals(macroNameFromUI.ToString())))
+                    (IMAPKeys.GetStringForUI(LocaleStrings.GetLocalizedString(Constants.ImapLocaleStringsConstant + combo.Key, false)).Equals(macroKey.ToString())
+                    && IMConfig.Instance.GetUIString(combo.Description).Equals(macroName.ToString())))
                     {
-                        BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + IMAPKeys.GetStringForUI(mCombo.Key.ToString()));
-                        mScriptText.Text = mCombo.Events.ToString();
+                        BrilaLixUIBinding.Bind(mKeyTextBox, Constants.ImapLocaleStringsConstant + IMAPKeys.GetStringForUI(combo.Key.ToString()));
+                        mScriptText.Text = combo.Events.ToString();
                         mComboPropertyName.Visibility = Visibility.Visible;
-                        mComboPropertyName.Text = mCombo.Description;
+                        mComboPropertyName.Text = combo.Description;
                     }
                 }
             }
@@ -70,25 +68,25 @@ namespace BrilaLix.BrilaLixUI
             {
                 var macroNameFromUI = mComboName;
                 var macroKeyFromUI = mComboKey;
-                string com = KMManager.GetInputmapperUserFilePath(
+                string userFilePath = KMManager.GetInputmapperUserFilePath(
                     BrilaLixUIUtils.LastActivatedWindow.mTopBar.mAppTabButtons.SelectedTab.PackageName);
-                foreach (IMAction ac in IMConfig.Instance.Primitives)
+                foreach (IMAction action in IMConfig.Instance.Primitives)
                 {
-                    if (ac.Type.Equals(KeyActionType.Combo))
+                    if (action.Type.Equals(KeyActionType.Combo))
                     {
-                        var mCombo = ac as Combo;
-                        if ((IMAPKeys.GetStringForUI(mCombo.Key).Equals(macroKeyFromUI))
+                        var combo = action as Combo;
+                        if ((IMAPKeys.GetStringForUI(combo.Key).Equals(macroKeyFromUI))
                         ||
-                        (IMAPKeys.GetStringForUI(LocaleStrings.GetLocalizedString(Constants.ImapLocaleStringsConstant + mCombo.Key, false)).Equals(macroKeyFromUI.ToString())
-                        && IMConfig.Instance.GetUIString(mCombo.Description).Equals(macroNameFromUI.ToString())))
+                        (IMAPKeys.GetStringForUI(LocaleStrings.GetLocalizedString(Constants.ImapLocaleStringsConstant + combo.Key, false)).Equals(macroKeyFromUI.ToString())
+                        && IMConfig.Instance.GetUIString(combo.Description).Equals(macroNameFromUI.ToString())))
                         {
                             // The script is parsed before any field is touched. Malformed JSON
                             // therefore throws into the catch and leaves this combo unchanged.
                             object json = JsonConvert.DeserializeObject(mScriptText.Text.ToString());
-                            mCombo.Type = KeyActionType.Combo;
-                            mCombo.Events = null;
-                            mCombo.Events = json;
-                            mCombo.Description = mComboPropertyName.Text.ToString();
+                            combo.Type = KeyActionType.Combo;
+                            combo.Events = null;
+                            combo.Events = json;
+                            combo.Description = mComboPropertyName.Text.ToString();
                             KeymapCanvasWindow.sIsDirty = true;
                             // Key.None means no key was pressed since the last save: a mouse
                             // button picked in the box is stored by the name in its Tag, a box that
@@ -98,16 +96,16 @@ namespace BrilaLix.BrilaLixUI
                             {
                                 if (mKeyTextBox.Tag != null)
                                 {
-                                    mCombo.Key = mKeyTextBox.Tag.ToString();
+                                    combo.Key = mKeyTextBox.Tag.ToString();
                                 }
                                 else if (mKeyTextBox.Text.Length == 0)
                                 {
-                                    mCombo.Key = string.Empty;
+                                    combo.Key = string.Empty;
                                 }
                             }
                             else
                             {
-                                mCombo.Key = IMAPKeys.GetStringForFile(mKeyValue);
+                                combo.Key = IMAPKeys.GetStringForFile(mKeyValue);
                             }
 
                             if (KMManager.CanvasWindow.SidebarWindow != null)
@@ -119,7 +117,7 @@ namespace BrilaLix.BrilaLixUI
                             // mComboKey takes the new key in UI form so later saves still match
                             // this combo.
                             mKeyValue = Key.None;
-                            mComboKey= IMAPKeys.GetStringForUI(mCombo.Key);
+                            mComboKey= IMAPKeys.GetStringForUI(combo.Key);
                             // Runs once for each matching combo.
                             KMManager.SaveIMActions(false, false);
                         }
@@ -130,12 +128,12 @@ namespace BrilaLix.BrilaLixUI
             {
                 // Any exception, including a JSON parse failure, shows an invalid-format message
                 // and is logged. It is not rethrown.
-                CustomMessageWindow cs = new CustomMessageWindow();
-                cs.AddButton(ButtonColors.Blue, "STRING_OK", null);
-                cs.TitleTextBlock.Text = LocaleStrings.GetLocalizedString("STRING_INVALID_FORMAT_HEADER", false);
-                cs.BodyTextBlock.Text = LocaleStrings.GetLocalizedString("STRING_SAVE_KEY_SEQUENCE_ERROR", false);
-                cs.Owner = KMManager.CanvasWindow;
-                cs.ShowDialog();
+                CustomMessageWindow messageWindow = new CustomMessageWindow();
+                messageWindow.AddButton(ButtonColors.Blue, "STRING_OK", null);
+                messageWindow.TitleTextBlock.Text = LocaleStrings.GetLocalizedString("STRING_INVALID_FORMAT_HEADER", false);
+                messageWindow.BodyTextBlock.Text = LocaleStrings.GetLocalizedString("STRING_SAVE_KEY_SEQUENCE_ERROR", false);
+                messageWindow.Owner = KMManager.CanvasWindow;
+                messageWindow.ShowDialog();
                 Logger.Error("Error in saving combo script: " + ex.ToString());
             }
         }

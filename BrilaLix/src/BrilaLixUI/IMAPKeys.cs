@@ -130,10 +130,10 @@ namespace BrilaLix.BrilaLixUI
 		{
 			if (!string.IsNullOrEmpty(key))
 			{
-				Key key2 = EnumHelper.Parse(key, Key.NoName);
-				if (key2 != Key.NoName)
+				Key parsedKey = EnumHelper.Parse(key, Key.NoName);
+				if (parsedKey != Key.NoName)
 				{
-					key = IMAPKeys.GetStringForUI(key2);
+					key = IMAPKeys.GetStringForUI(parsedKey);
 				}
 			}
 			return key;
@@ -176,15 +176,11 @@ namespace BrilaLix.BrilaLixUI
 			// layout which character it types. The key-state array is all zero, so no modifiers
 			// count as held.
 			int virtualKey = KeyInterop.VirtualKeyFromKey(key);
-			uint num = InteropWindow.MapVirtualKey((uint)virtualKey, 0u);
+			uint scanCode = InteropWindow.MapVirtualKey((uint)virtualKey, 0u);
 			IntPtr keyboardLayout = InteropWindow.GetKeyboardLayout(0u);
 			StringBuilder stringBuilder = new StringBuilder();
-			InteropWindow.ToUnicodeEx((uint)virtualKey, num, new byte[256], stringBuilder, 5, 0u, keyboardLayout);
+			InteropWindow.ToUnicodeEx((uint)virtualKey, scanCode, new byte[256], stringBuilder, 5, 0u, keyboardLayout);
 			return stringBuilder.ToString();
-		}
-
-		public IMAPKeys()
-		{
 		}
 	}
 }

@@ -61,9 +61,5 @@ namespace BrilaLix.BrilaLixUI
 				this.mTagDomain = value;
 			}
 		}
-
-		public IMSchemes()
-		{
-		}
 	}
 }

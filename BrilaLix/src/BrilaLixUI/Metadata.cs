@@ -20,9 +20,5 @@ namespace BrilaLix.BrilaLixUI
 				return BrilaLix.Common.InteropWindow.MapLayoutName(null);
 			}
 		}
-
-		public Metadata()
-		{
-		}
 	}
 }

@@ -33,7 +33,7 @@ namespace BrilaLix.BrilaLixUI
 
 		public MainWindow ParentWindow { get; private set; }
 
-        private event EventHandler BootedEvennt;
+        private event EventHandler BootedEvent;
 
 		private string mVmName = string.Empty;
 
@@ -105,10 +105,7 @@ namespace BrilaLix.BrilaLixUI
 			}
 			if (vmId > max)
             {
-                Logger.Error("Cannot create more than {0} vmInstances", new object[]
-                                {
-                                    max
-                                });
+                Logger.Error("Cannot create more than {0} vmInstances", max);
                 return -1;
 			}
 			return vmId;
@@ -134,7 +131,7 @@ namespace BrilaLix.BrilaLixUI
             mCreateDeskTopShortcutLabel.Bind("STRING_CREATE_DESKTOP_SHORTCUT");
             mRestartInstanceLabel.Bind("STRING_RESTART_INSTANCE");
             mDeleteInstanceLabel.Bind("STRING_DELETE_INSTANCE");
-            BootedEvennt += MultiInstanceInstanceControl_BootedEvennt;
+            BootedEvent += MultiInstanceInstanceControl_BootedEvent;
             mNewInstanceDropDownItem = new ComboBoxItem();
             mNewInstanceDropDownItem.Bind("STRING_NEW_FRESH_INSTANCE");
             mNewInstanceTypeSelector.Items.Add(mNewInstanceDropDownItem);
@@ -144,7 +141,7 @@ namespace BrilaLix.BrilaLixUI
             mNewInstanceTypeSelector.Items.Add(mCloneInstanceDropDownItem);
         }
 
-        void MultiInstanceInstanceControl_BootedEvennt(object sender, EventArgs e)
+        void MultiInstanceInstanceControl_BootedEvent(object sender, EventArgs e)
         {
             UpdateState(ApplicationState.Running);
         }
@@ -162,7 +159,7 @@ namespace BrilaLix.BrilaLixUI
 
         void UnWireEvents()
         {
-            BootedEvennt -= MultiInstanceInstanceControl_BootedEvennt;
+            BootedEvent -= MultiInstanceInstanceControl_BootedEvent;
         }
 		public string VmName
 		{
@@ -245,7 +242,7 @@ namespace BrilaLix.BrilaLixUI
                     mStartButton.Visibility = Visibility.Hidden;
                 }
                 return;
-            }), new object[0]);
+            }));
         }
 
 		/// <summary>
@@ -372,10 +369,10 @@ namespace BrilaLix.BrilaLixUI
         {
             Logger.Info("Clicked Start instance button");
             UpdateState(ApplicationState.Booting);
-            // Passes the delegate BootedEvennt holds at this moment, so it must still hold the
+            // Passes the delegate BootedEvent holds at this moment, so it must still hold the
             // constructor's handler. It is registered before the run thread starts so that an
             // early boot notification still reaches this row.
-            BrilaLixUIUtils.AddBootEventHandler(VmName, BootedEvennt);
+            BrilaLixUIUtils.AddBootEventHandler(VmName, BootedEvent);
             new System.Threading.Thread(delegate ()
 			{
 				BrilaLixUIUtils.RunInstance(mVmName, false);
@@ -469,7 +466,7 @@ namespace BrilaLix.BrilaLixUI
             BrilaLixUIUtils.CloseContainerWindow(mMultiInstanceManagerControl);
         }
 
-        private void CreateDesktoShortcut_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void CreateDesktopShortcut_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             Logger.Info("Clicked Create Desktop Shortcut Button");
             try

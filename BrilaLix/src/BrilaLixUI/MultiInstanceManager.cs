@@ -13,7 +13,7 @@ namespace BrilaLix.BrilaLixUI
     internal class MultiInstanceManager
     {
         #region Properties
-        public const char vmNameSeprator = ',';
+        public const char vmNameSeparator = ',';
         internal event EventHandler DeleteInstanceConfirmationClicked;
         internal static List<string> sDeletingVmInstance = new List<string>();
 

@@ -147,13 +147,13 @@ namespace BrilaLix.BrilaLixUI
         {
             // When update data exists, the version labels switch from the installed versions read
             // from the registry to the versions offered by the update.
-            if (BrilaLixUpdater.sBstUpdateData != null)
+            if (BrilaLixUpdater.sBrilaLixUpdateData != null)
             {
                 mEngineVersionLabel.Text = string.Format("{0} - {1}", LocaleStrings.GetLocalizedString("STRING_ENGINE_VERSION", false),
-                    BrilaLixUpdater.sBstUpdateData.EngineVersion);
+                    BrilaLixUpdater.sBrilaLixUpdateData.EngineVersion);
                 mClientVersionLabel.Text = string.Format("{0} - {1}", LocaleStrings.GetLocalizedString("STRING_CLIENT_VERSION", false),
-                BrilaLixUpdater.sBstUpdateData.ClientVersion);
-                BuildChangelog(BrilaLixUpdater.sBstUpdateData.UpdateDescrption);
+                BrilaLixUpdater.sBrilaLixUpdateData.ClientVersion);
+                BuildChangelog(BrilaLixUpdater.sBrilaLixUpdateData.UpdateDescription);
             }
             // With showDummyUpdate set, the fixed sample versions and changelog overwrite whatever
             // was written just above.
@@ -203,36 +203,36 @@ namespace BrilaLix.BrilaLixUI
                 mChangelogStackPanel.Children.Clear();
                 foreach (string message in changelogText)
                 {
-                    TextBlock tb = new TextBlock();
-                    tb.Margin = new Thickness(10, 0, 0, 5);
-                    tb.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                    BrilaLixUIBinding.BindColor(tb, ForegroundProperty, "SettingsWindowTabMenuItemForeground");
-                    tb.FontSize = 15;
-                    tb.TextWrapping = System.Windows.TextWrapping.Wrap;
-                    tb.TextAlignment = System.Windows.TextAlignment.Left;
-                    tb.FontWeight = System.Windows.FontWeights.Normal;
-                    tb.Text = message;
+                    TextBlock messageTextBlock = new TextBlock();
+                    messageTextBlock.Margin = new Thickness(10, 0, 0, 5);
+                    messageTextBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                    BrilaLixUIBinding.BindColor(messageTextBlock, ForegroundProperty, "SettingsWindowTabMenuItemForeground");
+                    messageTextBlock.FontSize = 15;
+                    messageTextBlock.TextWrapping = System.Windows.TextWrapping.Wrap;
+                    messageTextBlock.TextAlignment = System.Windows.TextAlignment.Left;
+                    messageTextBlock.FontWeight = System.Windows.FontWeights.Normal;
+                    messageTextBlock.Text = message;
 
                     // The bullet glyph is a separate element, placed by the BulletDecorator to the
                     // left of the wrapped message text.
-                    TextBlock t1 = new TextBlock();
-                    t1.Text = "•";
-                    BrilaLixUIBinding.BindColor(t1, ForegroundProperty, "SettingsWindowTabMenuItemForeground");
-                    t1.FontSize = 14;
-                    t1.FontWeight = System.Windows.FontWeights.Bold;
+                    TextBlock bulletTextBlock = new TextBlock();
+                    bulletTextBlock.Text = "•";
+                    BrilaLixUIBinding.BindColor(bulletTextBlock, ForegroundProperty, "SettingsWindowTabMenuItemForeground");
+                    bulletTextBlock.FontSize = 14;
+                    bulletTextBlock.FontWeight = System.Windows.FontWeights.Bold;
 
-                    BulletDecorator bul = new BulletDecorator();
-                    bul.Bullet = t1;
-                    bul.Child = tb;
+                    BulletDecorator bulletDecorator = new BulletDecorator();
+                    bulletDecorator.Bullet = bulletTextBlock;
+                    bulletDecorator.Child = messageTextBlock;
 
-                    mlogsStack.Children.Add(bul);
+                    mlogsStack.Children.Add(bulletDecorator);
                     // Margins are reapplied after every insert so that each new bullet gets the
                     // same spacing as the rows already there.
                     MarginSetter.CreateThicknesForChildren(mlogsStack, new DependencyPropertyChangedEventArgs());
                 }
             }
             mDetailedChangeLogs.NavigateUri =
-                new Uri(BrilaLixUpdater.sBstUpdateData.DetailedChangeLogsUrl);
+                new Uri(BrilaLixUpdater.sBrilaLixUpdateData.DetailedChangeLogsUrl);
             mDetailedChangeLogs.Inlines.Clear();
             mDetailedChangeLogs.Inlines.Add(LocaleStrings.GetLocalizedString("STRING_DETAILED_CHANGELOG", false));
         }
@@ -256,7 +256,7 @@ namespace BrilaLix.BrilaLixUI
             // none match, the click does nothing.
             if (mCheckUpdateBtn.Content.ToString().Equals(LocaleStrings.GetLocalizedString("STRING_DOWNLOAD_UPDATE", false)))
             {
-                BrilaLixUpdater.DownloadNow(BrilaLixUpdater.sBstUpdateData, true);
+                BrilaLixUpdater.DownloadNow(BrilaLixUpdater.sBrilaLixUpdateData, true);
             }
             else if (mCheckUpdateBtn.Content.ToString().Equals(LocaleStrings.GetLocalizedString("STRING_DOWNLOADING_UPDATE", false)))
             {

@@ -26,12 +26,12 @@ namespace BrilaLix.BrilaLixUI
             mXPackBrowser.mGrid = new Grid();
             mXPackBrowser.Content = mXPackBrowser.mGrid;
             mXPackBrowser.CreateNewBrowser();
-            mXPackBrowser.ProcessMessageRecieved += mXPackBroserControl_ProcessMessageRecieved;
+            mXPackBrowser.ProcessMessageRecieved += mXPackBrowser_ProcessMessageRecieved;
             ParentWindow = window;
             mXPackBrowser.ParentWindow = window;
         }
 
-        void mXPackBroserControl_ProcessMessageRecieved(object sender, ProcessMessageEventArgs e)
+        void mXPackBrowser_ProcessMessageRecieved(object sender, ProcessMessageEventArgs e)
         {
 
         }

@@ -65,7 +65,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
                     CustomMessageWindow messageWindow = new CustomMessageWindow();
                     messageWindow.AddButton(ButtonColors.Blue, LocaleStrings.GetLocalizedString("OK_TEXT", false), null, null);
                     messageWindow.mTitleText.Text = LocaleStrings.GetLocalizedString("BRILALIX_UPDATE_AVAILABLE", false);
-                    messageWindow.mBodyTextBlock.Text = LocaleStrings.GetLocalizedString("VERSION", false) + ": " + data.ClientVersion + "\n" + data.UpdateDescrption;
+                    messageWindow.mBodyTextBlock.Text = LocaleStrings.GetLocalizedString("VERSION", false) + ": " + data.ClientVersion + "\n" + data.UpdateDescription;
                     messageWindow.Owner = ParentWindow;
                     messageWindow.mCustomMessageBoxCloseButton.Visibility = Visibility.Hidden;
                     messageWindow.ShowDialog();

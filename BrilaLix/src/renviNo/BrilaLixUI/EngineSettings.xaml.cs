@@ -103,23 +103,23 @@ namespace BrilaLix.renviNo.BrilaLixUI
 
             if (mCpuCoresValue.Text != "")
             {
-                int cpu_value;
+                int cpuValue;
                 // -setcpu is added only for a parsed value that differs from the current one, lies
                 // within the range and when IsEngineRaw is false. Anything else is dropped, and
                 // the relaunch keeps the current core count.
-                if (int.TryParse(mCpuCoresValue.Text, out cpu_value)
-                    && ParentWindow.EngineInstanceRegistry.VCPUs != cpu_value && !EngineUtils.IsEngineRaw()
-                    && cpu_value >= mMinCpu && cpu_value <= mMaxCpu)
-                    args = String.Format("-setcpu {0} ", cpu_value);
+                if (int.TryParse(mCpuCoresValue.Text, out cpuValue)
+                    && ParentWindow.EngineInstanceRegistry.VCPUs != cpuValue && !EngineUtils.IsEngineRaw()
+                    && cpuValue >= mMinCpu && cpuValue <= mMaxCpu)
+                    args = String.Format("-setcpu {0} ", cpuValue);
             }
 
             if (mMemoryValue.Text != "")
             {
-                int mem_value;
+                int memValue;
                 // As with the CPU check, an unchanged or out-of-range value adds no -setram.
-                if (int.TryParse(mMemoryValue.Text, out mem_value)
-                    && mem_value != ParentWindow.EngineInstanceRegistry.Memory && mem_value >= mMinRam && mem_value <= mMaxRam)
-                    args += String.Format("-setram {0} ", mem_value);
+                if (int.TryParse(mMemoryValue.Text, out memValue)
+                    && memValue != ParentWindow.EngineInstanceRegistry.Memory && memValue >= mMinRam && memValue <= mMaxRam)
+                    args += String.Format("-setram {0} ", memValue);
             }
 
             // Always appended, so Apply relaunches the engine even when no value changed. The
@@ -304,11 +304,11 @@ namespace BrilaLix.renviNo.BrilaLixUI
                     // 1536 MB.
                     if (mMaxRam < 3072)
                     {
-                        mRecomendedRam.Content = LocaleStrings.GetLocalizedString("REC_MEM_TEXT") + "1024 MB";
+                        mRecommendedRam.Content = LocaleStrings.GetLocalizedString("REC_MEM_TEXT") + "1024 MB";
                     }
                     else
                     {
-                        mRecomendedRam.Content = LocaleStrings.GetLocalizedString("REC_MEM_TEXT") + "1536 MB";
+                        mRecommendedRam.Content = LocaleStrings.GetLocalizedString("REC_MEM_TEXT") + "1536 MB";
                     }
                 }
             }

@@ -110,15 +110,15 @@ namespace BrilaLix.renviNo.BrilaLixUI
                 return;
             }
 
-            IntPtr mSetup = GetProcAddress(lib, "GamePadSetup");
-            if (mSetup == IntPtr.Zero)
+            IntPtr setupProc = GetProcAddress(lib, "GamePadSetup");
+            if (setupProc == IntPtr.Zero)
             {
                 Logger.Info("function pointer is null");
                 return;
             }
 
             GamePadSetup setup = (GamePadSetup)Marshal.GetDelegateForFunctionPointer(
-                mSetup, typeof(GamePadSetup));
+                setupProc, typeof(GamePadSetup));
 
             setup(this.mLoggerCallback, this.mAttachCallback, this.mDetachCallback, this.mUpdateCallback, this.windowHandle);
         }
@@ -130,16 +130,16 @@ namespace BrilaLix.renviNo.BrilaLixUI
             // open window, else are dropped.
             if (handle == IntPtr.Zero)
             {
-                MainWindow frontedHandler;
+                MainWindow window;
 
-                frontedHandler = BrilaLixUIUtils.ActivatedWindow;
-                if (frontedHandler?.mFrontendHandler.mFrontendHandle == null || frontedHandler.mFrontendHandler.mFrontendHandle == IntPtr.Zero)
+                window = BrilaLixUIUtils.ActivatedWindow;
+                if (window?.mFrontendHandler.mFrontendHandle == null || window.mFrontendHandler.mFrontendHandle == IntPtr.Zero)
                 {
                     if (BrilaLixUIUtils.DictWindows.Count > 0)
                     {
-                        frontedHandler = BrilaLixUIUtils.DictWindows.Values.First();
+                        window = BrilaLixUIUtils.DictWindows.Values.First();
 
-                        if (frontedHandler?.mFrontendHandler.mFrontendHandle == null || frontedHandler.mFrontendHandler.mFrontendHandle == IntPtr.Zero)
+                        if (window?.mFrontendHandler.mFrontendHandle == null || window.mFrontendHandler.mFrontendHandle == IntPtr.Zero)
                         {
                             Logger.Info("UIGamePadController: Received invalid handle with GamePadEventType: {0}", eventType);
                             return;
@@ -152,7 +152,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
                     }
                 }
 
-                handle = frontedHandler.mFrontendHandler.mFrontendHandle;
+                handle = window.mFrontendHandler.mFrontendHandle;
             }
 
             // Each int is packed as 4 bytes in machine byte order; e.g. an attach with 3 ints

@@ -10,7 +10,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
                Object value, Type targetType, Object parameter,
                System.Globalization.CultureInfo culture)
         {
-            return ((double)System.Convert.ToDouble(value, culture) * (double)System.Convert.ToDouble(parameter, culture));
+            return System.Convert.ToDouble(value, culture) * System.Convert.ToDouble(parameter, culture);
         }
 
         public Object ConvertBack(Object value, Type targetType, Object parameter,

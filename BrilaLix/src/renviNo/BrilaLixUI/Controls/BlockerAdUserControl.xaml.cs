@@ -58,12 +58,12 @@ namespace BrilaLix.renviNo.BrilaLixUI.Controls
          string extraspath = "/brilalix_account?extra=section:plans";
          string overlayUrl = WebHelper.GetServerHost() + extraspath;
          string sendStatsUrl = WebHelper.GetUrlWithParams($"{WebHelper.GetServerHost()}/send_blocker_stats");
-         Dictionary<string, string> serverParemeters = new Dictionary<string, string>();
-         serverParemeters.Add("email", email);
-         serverParemeters.Add("impression_id", ParentWindow.ImpressionId);
-         serverParemeters.Add("click_type", "remove_ad_click");
+         Dictionary<string, string> serverParameters = new Dictionary<string, string>();
+         serverParameters.Add("email", email);
+         serverParameters.Add("impression_id", ParentWindow.ImpressionId);
+         serverParameters.Add("click_type", "remove_ad_click");
          // This is not awaited, so the tab opens without waiting for the server.
-         ClientStats.SendStatsAsync(sendStatsUrl, serverParemeters, null, string.Empty);
+         ClientStats.SendStatsAsync(sendStatsUrl, serverParameters, null, string.Empty);
          ParentWindow.mTopBar.mAppTabButtons.AddWebTab(overlayUrl, LocaleStrings.GetLocalizedString("AccountText", false), "account_tab", true, "account_tab", false);
       }
       private void mCloseAdButton_Click(object sender, RoutedEventArgs e)
@@ -73,13 +73,13 @@ namespace BrilaLix.renviNo.BrilaLixUI.Controls
             ParentWindow.CloseBlockerAd();
             mBlockerAdTopBarGrid.Visibility = System.Windows.Visibility.Collapsed;
             string sendStatsUrl2 = WebHelper.GetUrlWithParams($"{WebHelper.GetServerHost()}/send_blocker_stats");
-            Dictionary<string, string> serverParemeters2 = new Dictionary<string, string>();
-            serverParemeters2.Add("email", RegistryManager.Instance.RegisteredEmail);
-            serverParemeters2.Add("impression_id", ParentWindow.ImpressionId);
+            Dictionary<string, string> serverParameters2 = new Dictionary<string, string>();
+            serverParameters2.Add("email", RegistryManager.Instance.RegisteredEmail);
+            serverParameters2.Add("impression_id", ParentWindow.ImpressionId);
             // This tells the server the close button was used, unlike "remove_ad_click" for the
             // subscribe button.
-            serverParemeters2.Add("click_type", "cross_click");
-            ClientStats.SendStatsAsync(sendStatsUrl2, serverParemeters2, null, string.Empty);
+            serverParameters2.Add("click_type", "cross_click");
+            ClientStats.SendStatsAsync(sendStatsUrl2, serverParameters2, null, string.Empty);
          });
       }
    }
