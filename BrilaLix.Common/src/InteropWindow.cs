@@ -12,6 +12,8 @@ namespace BrilaLix.Common
     {
         public const int WM_CLOSE = 0x0010;
         public const int WM_COPYDATA = 0x004A;
+        public const int SW_HIDE = 0;
+        public const int SW_SHOW = 5;
 
         [StructLayout(LayoutKind.Sequential)]
         public struct COPYDATASTRUCT

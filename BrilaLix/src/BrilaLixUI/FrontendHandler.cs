@@ -14,7 +14,6 @@ namespace BrilaLix.BrilaLixUI
     /// </summary>
     internal class FrontendHandler
     {
-        private const int SW_SHOW = 5;
         private readonly MainWindow ParentWindow;
         private Process mFrontendProcess;
         internal IntPtr mFrontendHandle = IntPtr.Zero;
@@ -120,7 +119,7 @@ namespace BrilaLix.BrilaLixUI
         internal void FocusFrontend()
         {
             if (mFrontendHandle != IntPtr.Zero)
-                InteropWindow.ShowWindow(mFrontendHandle, SW_SHOW);
+                InteropWindow.ShowWindow(mFrontendHandle, InteropWindow.SW_SHOW);
         }
     }
 }

@@ -73,7 +73,7 @@ namespace BrilaLix.BrilaLixUI
 			}));
 		}
 
-		private static IntPtr mKeyMapSideWindHandle = IntPtr.Zero;
+		private static IntPtr mKeyMapSideWindowHandle = IntPtr.Zero;
 		/// <summary>
 		/// Returns zero when the editor belongs to another VM or its side window cannot be found
 		/// yet. A found handle is kept until the editor closes or advanced settings open.
@@ -82,11 +82,11 @@ namespace BrilaLix.BrilaLixUI
 		{
 			if (mKeyMapVmName == vmName)
 			{
-				if (mKeyMapSideWindHandle == IntPtr.Zero)
+				if (mKeyMapSideWindowHandle == IntPtr.Zero)
 				{
 					AddKeyMapSideWindowHandle(vmName);
 				}
-				return mKeyMapSideWindHandle;
+				return mKeyMapSideWindowHandle;
 			}
 			return IntPtr.Zero;
 		}
@@ -110,7 +110,7 @@ namespace BrilaLix.BrilaLixUI
 						}
 						// Cleared before the kill so no caller receives the handle of a dying
 						// window.
-						mKeyMapSideWindHandle = IntPtr.Zero;
+						mKeyMapSideWindowHandle = IntPtr.Zero;
 						mKeyMapProcess.Kill();
 					}
 					catch (Exception ex)
@@ -136,14 +136,14 @@ namespace BrilaLix.BrilaLixUI
 					string args =
 								string.Format("vmname={0} fename=\"{1}\" -p {2} lang=lang_{3}",
 							ParentWindow.mVmName, ParentWindow.mFrontendHandler.mWindowTitle, topBarActiveTabPackageName, RegistryManager.Instance.UserSelectedLocale);
-					if (t != null && t.IsAlive)
+					if (mKeyMapThread != null && mKeyMapThread.IsAlive)
 					{
 						Logger.Debug("Aborting thread running keymapui.exe");
-						t.Abort();
+						mKeyMapThread.Abort();
 					}
 					// Waits for the editor to exit off the UI thread, then restores the overlay if
 					// needed and returns focus to the frontend.
-					t = new Thread(() => {
+					mKeyMapThread = new Thread(() => {
 						try {
 							mKeyMapProcess = BrilalixProcessHelper.RunCKeyMapUI(args);
 							// Set only after the process has started. If the start throws, the
@@ -153,7 +153,7 @@ namespace BrilaLix.BrilaLixUI
 							if (!mClosingKeymap)
 							{
 								mIsKeyMapDisplaying = false;
-								mKeyMapSideWindHandle = IntPtr.Zero;
+								mKeyMapSideWindowHandle = IntPtr.Zero;
 							}
 							mClosingKeymap = false;
 							// Re-shows the overlay that KeyMapAdvancedSettingOpened hid.
@@ -166,15 +166,15 @@ namespace BrilaLix.BrilaLixUI
 						} catch (Exception ex) {
 							Logger.Error("Error loading Key Mapping UI" + ex.ToString());
 							mIsKeyMapDisplaying = false;
-							mKeyMapSideWindHandle = IntPtr.Zero;
+							mKeyMapSideWindowHandle = IntPtr.Zero;
 						}
 					});
-					t.IsBackground = true;
-					t.Start();
+					mKeyMapThread.IsBackground = true;
+					mKeyMapThread.Start();
 				}
             }
         }
-        Thread t;
+        Thread mKeyMapThread;
 
 		/// <summary>
 		/// display is the wanted state. It is written to the registry unless setAccordingToRegistry
@@ -222,7 +222,7 @@ namespace BrilaLix.BrilaLixUI
 		/// </summary>
 		internal void KeyMapAdvancedSettingOpened()
 		{
-			mKeyMapSideWindHandle = IntPtr.Zero;
+			mKeyMapSideWindowHandle = IntPtr.Zero;
 			if (ParentWindow.TranslucentControlHandler.mTranslucentControlsVisible)
 			{
 				mReShowTranslucentControlsAfterKeyMapClose = true;
@@ -308,7 +308,7 @@ namespace BrilaLix.BrilaLixUI
 			IntPtr hClassWnd = InteropWindow.FindWindow(null, "BSCNKEYMAPSIDEWND_" + ParentWindow.mVmName);
 			if (hClassWnd != IntPtr.Zero)
 			{
-				mKeyMapSideWindHandle = hClassWnd;
+				mKeyMapSideWindowHandle = hClassWnd;
 			}
 		}
 
@@ -445,7 +445,7 @@ namespace BrilaLix.BrilaLixUI
 					{
 						// ShowWindow returns the earlier visibility, not success: the overlay
 						// failed to hide only when it is still visible.
-						InteropWindow.ShowWindow(mTranslucentControlsHandle, 0);
+						InteropWindow.ShowWindow(mTranslucentControlsHandle, InteropWindow.SW_HIDE);
 						if (InteropWindow.IsWindowVisible(mTranslucentControlsHandle))
 						{
 							uint pid = 0;
