@@ -22,10 +22,10 @@ namespace BrilaLix.BrilaLixUI
             {
                 // The inner text box exists only after the template is applied, so it is looked up
                 // in Loaded, not in the constructor.
-                TextBox EditTextBox = mAutoComboBox.Template.FindName("PART_EditableTextBox", mAutoComboBox) as TextBox;
-                if (EditTextBox != null)
+                TextBox editTextBox = mAutoComboBox.Template.FindName("PART_EditableTextBox", mAutoComboBox) as TextBox;
+                if (editTextBox != null)
                 {
-                    EditTextBox.TextChanged += EditTextBox_TextChanged;
+                    editTextBox.TextChanged += EditTextBox_TextChanged;
                 }
             };
 
@@ -43,8 +43,8 @@ namespace BrilaLix.BrilaLixUI
                 return;
             }
 
-            TextBox EditTextBox = sender as TextBox;
-            mAutoComboBox_TextChanged(EditTextBox.Text);
+            TextBox editTextBox = sender as TextBox;
+            mAutoComboBox_TextChanged(editTextBox.Text);
         }
 
         private void MAutoComboBox_DropDownOpened(object sender, EventArgs e)
@@ -69,9 +69,8 @@ namespace BrilaLix.BrilaLixUI
             mListData = new List<string>(listOfSuggestions);
         }
 
-        void mAutoComboBox_TextChanged(string msg)
+        void mAutoComboBox_TextChanged(string selectedValue)
         {
-            string selectedValue = msg;
             bool canPopulate = false;
             if (string.IsNullOrEmpty(selectedValue))
             {

@@ -42,26 +42,22 @@ namespace BrilaLix.BrilaLixUI
 		{
 			KMManager.GetInputmapperUserFilePath(BrilaLixUIUtils.LastActivatedWindow.mTopBar.mAppTabButtons.SelectedTab.PackageName);
 			IMAction action = null;
-			using (List<IMAction>.Enumerator enumerator = IMConfig.Instance.Primitives.GetEnumerator())
+			foreach (IMAction current in IMConfig.Instance.Primitives)
 			{
-				while (enumerator.MoveNext())
+				if (current.Type.Equals(KeyActionType.Combo))
 				{
-					IMAction current = enumerator.Current;
-					if (current.Type.Equals(KeyActionType.Combo))
+					Combo combo = current as Combo;
+					// The row keeps only display text. A combo matches if its key, raw or
+					// after its locale lookup, renders to the shown key and its description
+					// renders to the shown title.
+					if (IMAPKeys.GetStringForUI(combo.Key).Equals(this.mComboKey.Text.ToString()) || IMAPKeys.GetStringForUI(LocaleStrings.GetLocalizedString(Constants.ImapLocaleStringsConstant + combo.Key, false)).Equals(this.mComboKey.Text.ToString()))
 					{
-						Combo combo = current as Combo;
-						// The row keeps only display text. A combo matches if its key, raw or
-						// after its locale lookup, renders to the shown key and its description
-						// renders to the shown title.
-						if (IMAPKeys.GetStringForUI(combo.Key).Equals(this.mComboKey.Text.ToString()) || IMAPKeys.GetStringForUI(LocaleStrings.GetLocalizedString(Constants.ImapLocaleStringsConstant + combo.Key, false)).Equals(this.mComboKey.Text.ToString()))
+						if (IMConfig.Instance.GetUIString(combo.Description).Equals(this.mComboTitleText.Text.ToString()))
 						{
-							if (IMConfig.Instance.GetUIString(combo.Description).Equals(this.mComboTitleText.Text.ToString()))
-							{
-								// If several combos match, the last one wins, and only that one is
-								// removed.
-								action = current;
-                                KeymapCanvasWindow.sIsDirty = true;
-							}
+							// If several combos match, the last one wins, and only that one is
+							// removed.
+							action = current;
+                            KeymapCanvasWindow.sIsDirty = true;
 						}
 					}
 				}

@@ -18,7 +18,7 @@ namespace BrilaLix.BrilaLixUI
         /// Label shown next to the radio picture; the XAML binds RadioText to it through the
         /// control's name.
         /// </summary>
-        public string Text2
+        public string Text
         {
             get
             {
@@ -37,11 +37,11 @@ namespace BrilaLix.BrilaLixUI
         #region Public
 
         /// <summary>
-        /// Registered under "Text2" to match the property name used in the XAML binding. The
+        /// Registered under "Text" to match the property name used in the XAML binding. The
         /// default "960 x 720" is shown when no text is set.
         /// </summary>
         public static readonly DependencyProperty TextProperty =
-            DependencyProperty.Register("Text2", typeof(string), typeof(CustomRadioButton), new PropertyMetadata("960 x 720"));
+            DependencyProperty.Register("Text", typeof(string), typeof(CustomRadioButton), new PropertyMetadata("960 x 720"));
 
         #endregion
 

@@ -16,7 +16,7 @@ namespace BrilaLix.BrilaLixUI
 
         EventHandler CreateInstanceConfirmationClicked;
 
-        Dictionary<string, MultiInstanceInstanceControl> dict = new Dictionary<string, MultiInstanceInstanceControl>();
+        Dictionary<string, MultiInstanceInstanceControl> dictInstanceControls = new Dictionary<string, MultiInstanceInstanceControl>();
 
         public MultiInstanceInstanceControl ChildWhoPopupOpened;
 
@@ -97,10 +97,10 @@ namespace BrilaLix.BrilaLixUI
             // confirmation handler all read it.
             ParentWindow = parentWindow;
             // Names are the dictionary keys, so adding a name that is already listed disposes and
-            // replaces the old entry. Without this, dict.Add below would throw on the duplicate
+            // replaces the old entry. Without this, dictInstanceControls.Add below would throw on the duplicate
             // key. The new button always passes an empty name, so each new add replaces the
             // previous unnamed entry.
-            if (dict.ContainsKey(vmName))
+            if (dictInstanceControls.ContainsKey(vmName))
             {
                 RemoveInstanceControl(vmName);
             }
@@ -109,7 +109,7 @@ namespace BrilaLix.BrilaLixUI
             mContentPanel.Children.Add(multiInstanceInstanceControl);
             // Entries are appended to the end, so the view scrolls there to show the new one.
             mScrollViewer.ScrollToBottom();
-            dict.Add(vmName, multiInstanceInstanceControl);
+            dictInstanceControls.Add(vmName, multiInstanceInstanceControl);
         }
 
         /// <summary>
@@ -129,12 +129,12 @@ namespace BrilaLix.BrilaLixUI
 
         internal void RemoveInstanceControl(string vmName)
         {
-            if (dict.ContainsKey(vmName))
+            if (dictInstanceControls.ContainsKey(vmName))
             {
-                dict[vmName].Dispose();
-                // dict[vmName] is read again here, so the key is removed from the dictionary last.
-                mContentPanel.Children.Remove(dict[vmName]);
-                dict.Remove(vmName);
+                dictInstanceControls[vmName].Dispose();
+                // dictInstanceControls[vmName] is read again here, so the key is removed from the dictionary last.
+                mContentPanel.Children.Remove(dictInstanceControls[vmName]);
+                dictInstanceControls.Remove(vmName);
             }
         }
 

@@ -103,10 +103,9 @@ namespace BrilaLix.BrilaLixUI
                         bool isExist = false;
                         while (i < 1000)
                         {
-                            var uiDispatcher = this.Dispatcher;
                             // Invoke is synchronous, so the lambda reads the current i and sets
                             // isExist before the worker thread tests it below.
-                            uiDispatcher.Invoke((Action)(() =>
+                            this.Dispatcher.Invoke((Action)(() =>
                             {
                                 // An exception on one frame is swallowed and the loop moves on to
                                 // the next number.
@@ -142,7 +141,7 @@ namespace BrilaLix.BrilaLixUI
                         Thread.Sleep(60);
                         // Each phase starts the next one from its own worker thread once all 1000
                         // numbers are checked: opening, then flip, then closing.
-                        rotateImage(mAnimation);
+                        RotateImage(mAnimation);
                     }
                     catch (System.Exception)
                     {
@@ -160,7 +159,7 @@ namespace BrilaLix.BrilaLixUI
         /// <summary>
         /// Starts card flip animation.
         /// </summary>
-        private void rotateImage(CustomPictureBox image)
+        private void RotateImage(CustomPictureBox image)
         {
             try
             {
@@ -172,8 +171,7 @@ namespace BrilaLix.BrilaLixUI
                         bool isExist = false;
                         while (i < 1000)
                         {
-                            var uiDispatcher = this.Dispatcher;
-                            uiDispatcher.Invoke((Action)(() =>
+                            this.Dispatcher.Invoke((Action)(() =>
                             {
                                 try
                                 {
@@ -234,8 +232,7 @@ namespace BrilaLix.BrilaLixUI
                         bool isExist = false;
                         while (i < 1000)
                         {
-                            var uiDispatcher = this.Dispatcher;
-                            uiDispatcher.Invoke((Action)(() =>
+                            this.Dispatcher.Invoke((Action)(() =>
                             {
                                 try
                                 {
@@ -270,10 +267,9 @@ namespace BrilaLix.BrilaLixUI
                             if (isExist)
                                 Thread.Sleep(40);
                         }
-                        var obj = this.Dispatcher;
                         // Runs on the UI thread because it changes visibility and reaches the
                         // hosting window.
-                        obj.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke((Action)(() =>
                         {
                             this.mXPackAnimationGrid.Visibility = Visibility.Collapsed;
                             this.animationgrid.Visibility = Visibility.Collapsed;
