@@ -228,10 +228,10 @@ namespace BrilaLix.renviNo.BrilaLixUI
                 try
                 {
                     string str = GetSysInfo("Select TotalPhysicalMemory from Win32_ComputerSystem");
-                    UInt64 d = Convert.ToUInt64(str);
+                    UInt64 totalPhysicalMemory = Convert.ToUInt64(str);
                     // Bytes to MB, e.g. 8589934592 / 1048576 = 8192. On any failure the property
                     // returns "0", so ram - 1024 is negative and the memory box ends up disabled.
-                    intMemSize = (int)((d) / (1024 * 1024));//Calc MB
+                    intMemSize = (int)(totalPhysicalMemory / (1024 * 1024));//Calc MB
                 }
                 catch (Exception ex)
                 {

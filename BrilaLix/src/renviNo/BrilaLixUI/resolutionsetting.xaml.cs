@@ -44,13 +44,13 @@ namespace BrilaLix.renviNo.BrilaLixUI
             
             CustomResolution.RadioText.Text = LocaleStrings.GetLocalizedString("CUSTOMIZE_TEXT", false);
 
-            int GuestWidth = ParentWindow.EngineInstanceRegistry.GuestWidth;
-            int GuestHeight = ParentWindow.EngineInstanceRegistry.GuestHeight;
-            CustomResX.Text = GuestWidth.ToString();
-            CustomResY.Text = GuestHeight.ToString();
+            int guestWidth = ParentWindow.EngineInstanceRegistry.GuestWidth;
+            int guestHeight = ParentWindow.EngineInstanceRegistry.GuestHeight;
+            CustomResX.Text = guestWidth.ToString();
+            CustomResY.Text = guestHeight.ToString();
             // This uses the same "W x H" format as the preset labels and the monitor string, so
             // the switch below can match them by text.
-            string CurrentRes = GuestWidth.ToString() + " x " + GuestHeight.ToString();
+            string currentRes = guestWidth.ToString() + " x " + guestHeight.ToString();
 
             int width;
             int height;
@@ -59,7 +59,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
 
             // The monitor size is checked first. If the monitor is 1920 x 1080 and the guest is
             // too, the default option is marked instead of the 1920 x 1080 preset.
-            if (CurrentRes == systemRes)
+            if (currentRes == systemRes)
             {
                 DefaultResRadioBtn.ImageName = "radio_selected";
                 previousResolution = defaultResolution;
@@ -67,7 +67,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
             else
             {
                 DefaultResRadioBtn.ImageName = "radio_unselected";
-                switch (CurrentRes)
+                switch (currentRes)
                 {
                     case "1280 x 720":
                         Res1280x720.RadioBtn.ImageName = "radio_selected";
@@ -282,7 +282,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
                 return;
             // Integer division rounds the width down to a multiple of 16, and the height follows
             // at 16:9. For example, 1000 becomes 992, giving 992 x 558.
-            width = (Convert.ToInt32(width / 16)) * 16;
+            width = (width / 16) * 16;
             CustomResX.Text = width.ToString();
             CustomResY.Text = ((width / 16) * 9).ToString();
         }
@@ -294,7 +294,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
                 return;
             // The height is rounded down to a multiple of 9, and the width follows at 16:9. For
             // example, 700 becomes 693, giving 1232 x 693.
-            height = (Convert.ToInt32(height / 9)) * 9;
+            height = (height / 9) * 9;
             CustomResY.Text = height.ToString();
             CustomResX.Text = ((height / 9) * 16).ToString();
         }

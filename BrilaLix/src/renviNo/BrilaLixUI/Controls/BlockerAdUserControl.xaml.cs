@@ -72,14 +72,14 @@ namespace BrilaLix.renviNo.BrilaLixUI.Controls
          {
             ParentWindow.CloseBlockerAd();
             mBlockerAdTopBarGrid.Visibility = System.Windows.Visibility.Collapsed;
-            string sendStatsUrl2 = WebHelper.GetUrlWithParams($"{WebHelper.GetServerHost()}/send_blocker_stats");
-            Dictionary<string, string> serverParameters2 = new Dictionary<string, string>();
-            serverParameters2.Add("email", RegistryManager.Instance.RegisteredEmail);
-            serverParameters2.Add("impression_id", ParentWindow.ImpressionId);
+            string sendStatsUrl = WebHelper.GetUrlWithParams($"{WebHelper.GetServerHost()}/send_blocker_stats");
+            Dictionary<string, string> serverParameters = new Dictionary<string, string>();
+            serverParameters.Add("email", RegistryManager.Instance.RegisteredEmail);
+            serverParameters.Add("impression_id", ParentWindow.ImpressionId);
             // This tells the server the close button was used, unlike "remove_ad_click" for the
             // subscribe button.
-            serverParameters2.Add("click_type", "cross_click");
-            ClientStats.SendStatsAsync(sendStatsUrl2, serverParameters2, null, string.Empty);
+            serverParameters.Add("click_type", "cross_click");
+            ClientStats.SendStatsAsync(sendStatsUrl, serverParameters, null, string.Empty);
          });
       }
    }
