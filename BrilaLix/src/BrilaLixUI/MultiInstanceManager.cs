@@ -196,10 +196,9 @@ namespace BrilaLix.BrilaLixUI
             }
         }
 
-        internal string GetShortcutName(string mVmName)
+        internal string GetShortcutName(string vmName)
         {
-            string shortcutName = String.Format("{0}-{1}.lnk", Strings.ProductDisplayName, Utils.GetDisplayName(mVmName));
-            return shortcutName;
+            return String.Format("{0}-{1}.lnk", Strings.ProductDisplayName, Utils.GetDisplayName(vmName));
         }
 
         /// <summary>
@@ -308,8 +307,7 @@ namespace BrilaLix.BrilaLixUI
 
             postData["vmname"] = vmName;
             // No timeout argument is passed here, unlike the create request.
-            string response = BstHttpClient.Post(url, postData, null, false, vmName);
-            return response;
+            return BstHttpClient.Post(url, postData, null, false, vmName);
         }
 
         private void BGDeleteInstance_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)

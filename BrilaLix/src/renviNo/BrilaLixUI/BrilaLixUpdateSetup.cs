@@ -125,7 +125,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
         private static void BrilaLixUpdateBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             BrilaLixUpdateData data = BrilaLixUpdater.CheckForUpdate();
-            if (data != null && data.IsUpdateAvailble)
+            if (data != null && data.IsUpdateAvailable)
             {
                 if (File.Exists(data.UpdateDownloadLocation))
                 {
