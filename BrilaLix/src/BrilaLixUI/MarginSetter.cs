@@ -9,14 +9,14 @@ namespace BrilaLix.BrilaLixUI
     public static class MarginSetter
     {
         public static readonly DependencyProperty MarginProperty = DependencyProperty.RegisterAttached("Margin",
-            typeof(Thickness), typeof(MarginSetter), new PropertyMetadata(new Thickness(0, 0, 0, 5), CreateThicknesForChildren));
+            typeof(Thickness), typeof(MarginSetter), new PropertyMetadata(new Thickness(0, 0, 0, 5), CreateThicknessForChildren));
 
         public static Thickness GetMargin(DependencyObject panel)
         {
             return (Thickness)panel.GetValue(MarginProperty);
         }
 
-        public static void CreateThicknesForChildren(object sender, DependencyPropertyChangedEventArgs e)
+        public static void CreateThicknessForChildren(object sender, DependencyPropertyChangedEventArgs e)
         {
             Panel panel = sender as Panel;
             if (panel == null)

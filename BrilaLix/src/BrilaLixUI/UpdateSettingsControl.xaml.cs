@@ -228,7 +228,7 @@ namespace BrilaLix.BrilaLixUI
                     mlogsStack.Children.Add(bulletDecorator);
                     // Margins are reapplied after every insert so that each new bullet gets the
                     // same spacing as the rows already there.
-                    MarginSetter.CreateThicknesForChildren(mlogsStack, new DependencyPropertyChangedEventArgs());
+                    MarginSetter.CreateThicknessForChildren(mlogsStack, new DependencyPropertyChangedEventArgs());
                 }
             }
             mDetailedChangeLogs.NavigateUri =

@@ -179,7 +179,7 @@ namespace BrilaLix.renviNo.BrilaLixUI
 
                 // 74 is WM_COPYDATA, which lets Windows copy the payload into the receiving
                 // window's process.
-                IntPtr retVal = InteropWindow.SendMessage(handle, 74u, (IntPtr)Convert.ToUInt32(eventType), ref cds);
+                IntPtr retVal = InteropWindow.SendMessage(handle, (uint)InteropWindow.WM_COPYDATA, (IntPtr)Convert.ToUInt32(eventType), ref cds);
                 // Reads the last Win32 error after the call; a nonzero value is logged only, not
                 // raised.
                 int lastError = Marshal.GetLastWin32Error();
@@ -230,7 +230,6 @@ namespace BrilaLix.renviNo.BrilaLixUI
             {
                 if (item.Value != null)
                 {
-                    IntPtr handle = item.Value.mFrontendHandler.mFrontendHandle;
                     this.SendMessageOverload(GamePadEventType.TYPE_GAMEPAD_ATTACH, types, item.Value.mFrontendHandler.mFrontendHandle);
                 }
             }
@@ -250,7 +249,6 @@ namespace BrilaLix.renviNo.BrilaLixUI
             {
                 if (item.Value != null)
                 {
-                    IntPtr handle = item.Value.mFrontendHandler.mFrontendHandle;
                     this.SendMessageOverload(GamePadEventType.TYPE_GAMEPAD_DETACH, types, item.Value.mFrontendHandler.mFrontendHandle);
                 }
             }
