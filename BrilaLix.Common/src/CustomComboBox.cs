@@ -14,7 +14,6 @@ namespace BrilaLix.Common
     public partial class CustomComboBox : ComboBox
     {
         public CustomComboBox()
-            : base()
         {
             InitializeComponent();
         }
