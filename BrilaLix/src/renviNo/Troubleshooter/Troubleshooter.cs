@@ -854,7 +854,7 @@ namespace BrilaLix.renviNo.Troubleshooter
 
                             if (runTroubleshooter == false && interDetection == detectionOfLastComb)
                             {
-                                SendMiscTSStatsASync(SOLVED, issueTag);
+                                SendMiscTSStatsAsync(SOLVED, issueTag);
                                 RemoveExecutedIssueFromRegistry(issueTag);
                                 break;
                             }
@@ -869,7 +869,7 @@ namespace BrilaLix.renviNo.Troubleshooter
 
                             if (runTroubleshooter == false && interDetection == detectionOfLastComb)
                             {
-                                SendMiscTSStatsASync(SOLVED, issueTag);
+                                SendMiscTSStatsAsync(SOLVED, issueTag);
                                 RemoveExecutedIssueFromRegistry(issueTag);
                                 break;
                             }
@@ -883,7 +883,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                             Common.Logger.Info("DoRegValueDetection method returned a false value, moving to next combination if any");
                             if (runTroubleshooter == false && interDetection == detectionOfLastComb)
                             {
-                                SendMiscTSStatsASync(SOLVED, issueTag);
+                                SendMiscTSStatsAsync(SOLVED, issueTag);
                                 RemoveExecutedIssueFromRegistry(issueTag);
                                 break;
                             }
@@ -898,7 +898,7 @@ namespace BrilaLix.renviNo.Troubleshooter
 
                             if (runTroubleshooter == false && interDetection == detectionOfLastComb)
                             {
-                                SendMiscTSStatsASync(SOLVED, issueTag);
+                                SendMiscTSStatsAsync(SOLVED, issueTag);
                                 RemoveExecutedIssueFromRegistry(issueTag);
                                 break;
                             }
@@ -913,7 +913,7 @@ namespace BrilaLix.renviNo.Troubleshooter
                             //all tags must return true value for detection to be true, from here it's knwon that detection has been true
                             //Send stats here
                             Common.Logger.Info("Sending detected stats");
-                            SendMiscTSStatsASync(ISSUE_DETECTED, issueTag);
+                            SendMiscTSStatsAsync(ISSUE_DETECTED, issueTag);
                         }
 
                         if (CheckIfGameManagerVisible() == true && runTroubleshooter == true)
@@ -926,14 +926,14 @@ namespace BrilaLix.renviNo.Troubleshooter
                                 //has been true
                                 // Set a registry key if issue got solved
                                 AddExecutedIssueToRegistry(issueTag);
-                                SendMiscTSStatsASync(SOLUTION_APPLIED, issueTag);
+                                SendMiscTSStatsAsync(SOLUTION_APPLIED, issueTag);
                             }
                         }
                         else if (CheckIfGameManagerVisible() == true && runTroubleshooter == false)
                         {
                             //registry has not been set which means combination has been detected okay, but still gamemanager is not hidden
                             // means popup of troubleshoot may still apear, send stats for not solved
-                            SendMiscTSStatsASync(NOT_SOLVED, issueTag);
+                            SendMiscTSStatsAsync(NOT_SOLVED, issueTag);
                             RemoveExecutedIssueFromRegistry(issueTag);
                         }
                         else
@@ -955,7 +955,7 @@ namespace BrilaLix.renviNo.Troubleshooter
         #endregion TroubleshootIssueBasedOnTagAndVersion
 
         #region SendMiscTSStats
-        static void SendMiscTSStatsASync(string status, string issueTag)
+        static void SendMiscTSStatsAsync(string status, string issueTag)
         {
             System.ComponentModel.BackgroundWorker bwSendStatsWorker = new System.ComponentModel.BackgroundWorker();
             bwSendStatsWorker.DoWork +=
@@ -963,13 +963,13 @@ namespace BrilaLix.renviNo.Troubleshooter
                 delegate(object sender,
                          System.ComponentModel.DoWorkEventArgs e)
                 {
-                    bwSendStats(status, issueTag);
+                    SendMiscTSStats(status, issueTag);
                 });
             bwSendStatsWorker.RunWorkerAsync();
         }
 
 
-        static void bwSendStats(string status, string tag)
+        static void SendMiscTSStats(string status, string tag)
         {
             Common.Stats.SendMiscellaneousStatsSync("troubleshooter", userGUID, status, tag, Common.RegistryManager.Instance.Version, tsVersion);
         }
