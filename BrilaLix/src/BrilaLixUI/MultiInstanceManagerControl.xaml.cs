@@ -97,9 +97,9 @@ namespace BrilaLix.BrilaLixUI
             // confirmation handler all read it.
             ParentWindow = parentWindow;
             // Names are the dictionary keys, so adding a name that is already listed disposes and
-            // replaces the old entry. Without this, dictInstanceControls.Add below would throw on the duplicate
-            // key. The new button always passes an empty name, so each new add replaces the
-            // previous unnamed entry.
+            // replaces the old entry. Without this, dictInstanceControls.Add below would throw on
+            // the duplicate key. The new button always passes an empty name, so each new add
+            // replaces the previous unnamed entry.
             if (dictInstanceControls.ContainsKey(vmName))
             {
                 RemoveInstanceControl(vmName);
@@ -132,7 +132,8 @@ namespace BrilaLix.BrilaLixUI
             if (dictInstanceControls.ContainsKey(vmName))
             {
                 dictInstanceControls[vmName].Dispose();
-                // dictInstanceControls[vmName] is read again here, so the key is removed from the dictionary last.
+                // dictInstanceControls[vmName] is read again here, so the key is removed from the
+                // dictionary last.
                 mContentPanel.Children.Remove(dictInstanceControls[vmName]);
                 dictInstanceControls.Remove(vmName);
             }
